@@ -1,9 +1,7 @@
 using System.Windows.Controls;
 using CY.Arayuz;
-using CY.Arayuz.Diyaloglar;
 using CY.Belge;
 using CY.Veri;
-using CY.Veri.Transfer;
 
 namespace HukukPusula;
 

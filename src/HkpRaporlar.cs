@@ -493,7 +493,7 @@ namespace HukukPusula
                     // code under two creditors stays in separate groups.
                     string k = t.Tam("muvekkil_id") + "|" + t.Metin("portfoy_kodu");
                     var g = gruplar.TryGetValue(k, out var mevcut) ? mevcut
-                        : (t.Tam("muvekkil_id"), t.Metin("portfoy_kodu"), 0, 0M, 0M, 0M, 0M);
+                        : (Muvekkil: t.Tam("muvekkil_id"), Ad: t.Metin("portfoy_kodu"), Adet: 0, Asil: 0M, Takip: 0M, Tahsil: 0M, Kalan: 0M);
                     // Tuples are values, so the updated group must be written back; changing g
                     // alone would leave the dictionary unchanged.
                     gruplar[k] = (g.Muvekkil, g.Ad, g.Adet + 1, g.Asil + t.Ondalik("asil_alacak"),

@@ -253,9 +253,9 @@ namespace HukukPusula
             });
 
             // --- Panolar: duruşmalar, süreler, finans ---
-            d.PanoOzel(6, HkpArayuz.PanoDurusmalar);
-            d.PanoOzel(7, HkpArayuz.PanoSureler);
-            d.PanoOzel(8, HkpArayuz.PanoFinans);
+            d.PanoOzel(6, app => HkpArayuz.PanoDurusmalar(app));
+            d.PanoOzel(7, app => HkpArayuz.PanoSureler(app));
+            d.PanoOzel(8, app => HkpArayuz.PanoFinans(app));
 
             // --- Raporlar ---
             d.Rapor("sure-raporu", HkpRaporlar.SureRaporu);
