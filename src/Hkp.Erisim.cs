@@ -12,7 +12,7 @@ public static partial class Hkp
     {
         if (dosya == null || Kisitsiz(app) || dosya.Tam("ozel_nitelikli") != 1) return true;
         var ben = Ben(app);
-        return ben != 0 && (dosya.Tam("sorumlu_avukat") == ben || dosya.Tam("yardimci_avukat") == ben || dosya.Tam("stajyer_id") == ben);
+        return dosya.Tam("sorumlu_avukat") == ben || dosya.Tam("yardimci_avukat") == ben || dosya.Tam("stajyer_id") == ben;
     }
 
     // DosyaGorebilir'in SQL karşılığı; çağıranlar sonucu değiştirdiği için her çağrıda yeni Kosul.
@@ -21,9 +21,9 @@ public static partial class Hkp
     {
         var k = new Kosul();
         if (Kisitsiz(app)) return k;
-        var ben = Ben(app).ToString(Inv);   // oturumdaki kullanıcının sayısal kimliği; dışarıdan metin girmez
+        // ":kullanici" is bound by the platform as the session user's id.
         k.Add($"(`{alan}` IS NULL OR `{alan}` IN (SELECT id FROM dosya WHERE COALESCE(ozel_nitelikli,0)=0 " +
-              $"OR sorumlu_avukat={ben} OR yardimci_avukat={ben} OR stajyer_id={ben}))");
+              "OR sorumlu_avukat=:kullanici OR yardimci_avukat=:kullanici OR stajyer_id=:kullanici))");
         return k;
     }
 

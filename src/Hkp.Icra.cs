@@ -67,7 +67,7 @@ public static partial class Hkp
                     ["dosya_id"] = k.TamVeyaNull("dosya_id"), ["icra_takip_id"] = k.Id, ["sure_tanimi_id"] = SureTanimiKod(app, kod)?.Id,
                     ["baslangic_olayi"] = ItirazOlayi, ["baslangic_tarihi"] = teblig,
                     ["sorumlu"] = app.Bul("dosya", k.Tam("dosya_id"))?.TamVeyaNull("sorumlu_avukat"), ["durum"] = "bekliyor",
-                    ["aciklama"] = ("Ödeme emrine itiraz süresi — " + k.Metin("takip_no")).Trim(' ', '—'),
+                    ["aciklama"] = ("Ödeme emrine itiraz süresi — " + k.Metin("takip_no")).TrimEnd(' ', '—'),
                 }, null, null, KaydetSecenek.SessizSecenek);
             }
             else if (mevcut.Metin("durum") == "bekliyor")

@@ -147,7 +147,7 @@ public static partial class Hkp
         }
         var sonMetin = TarihMetni(son);
         if (tatil.TryGetValue(sonMetin, out var a) && a.YarimGun)
-            uyari.Add(Gunlu(son) + " resmî tatil arifesi, yarım gün (" + a.Ad + "); süre kaymaz, işlemi öğleden önce yapın.");
+            uyari.Add(Gunlu(son) + " " + a.Ad + ": yarım gün (arife); süre kaymaz, işlemi öğleden önce yapın.");
         if (!tatil.Keys.Any(k => k.StartsWith(sonMetin[..4], StringComparison.Ordinal)))
             uyari.Add(sonMetin[..4] + " yılı için tatil tablosu boş; resmî tatiller hesaba katılmadı.");
         adim.AddRange(uyari.Select(u => "UYARI: " + u));

@@ -75,8 +75,7 @@ public static partial class Hkp
     // ── Metin ───────────────────────────────────────────────────────────
     public static string Metin(object? deger) => deger == null ? "" : Cevir.Metin(deger).Trim();
 
-    public static string? DoluVeyaNull(object? deger) =>
-        deger is null or DBNull || Metin(deger) is not { Length: > 0 } s ? null : s;
+    public static string? DoluVeyaNull(object? deger) => Metin(deger) is { Length: > 0 } s ? s : null;
 
     static string? EtiketBul(IEnumerable<KeyValuePair<string, string>> sozluk, string anahtar) =>
         sozluk is IReadOnlyDictionary<string, string> d ? (d.TryGetValue(anahtar, out var e) ? e : null)
@@ -94,12 +93,14 @@ public static partial class Hkp
         var g = Tr.TrKucuk(girdi ?? "").Trim();
         if (g.Length == 0) return varsayilan;
         var anahtar = Katla(g);
-        var liste = secenekler.Select(kv => (kv.Key, Etiket: Tr.TrKucuk(kv.Value ?? "").Trim())).ToList();
-        foreach (Func<(string Key, string Etiket), bool> kosul in new Func<(string Key, string Etiket), bool>[] {
-                     s => s.Key == g || s.Key == anahtar, s => s.Etiket == g, s => s.Etiket.StartsWith(g, StringComparison.Ordinal),
-                     s => s.Key.StartsWith(anahtar, StringComparison.Ordinal), s => s.Etiket.Contains(g, StringComparison.Ordinal) })
-            if (liste.FirstOrDefault(kosul) is { Key: { } k }) return k;
-        return varsayilan;
+        var aday = secenekler.Select(kv => (kv.Key, E: Tr.TrKucuk(kv.Value ?? "").Trim())).ToList();
+        // Sıra: anahtar → tam etiket → etiket başı → anahtar başı → etiket içi; ilk isabet kazanır.
+        return aday.FirstOrDefault(s => s.Key == g || s.Key == anahtar).Key
+            ?? aday.FirstOrDefault(s => s.E == g).Key
+            ?? aday.FirstOrDefault(s => s.E.StartsWith(g, StringComparison.Ordinal)).Key
+            ?? aday.FirstOrDefault(s => s.Key.StartsWith(anahtar, StringComparison.Ordinal)).Key
+            ?? aday.FirstOrDefault(s => s.E.Contains(g, StringComparison.Ordinal)).Key
+            ?? varsayilan;
     }
 
     static string Katla(string s) => new(s.Select(c => c switch

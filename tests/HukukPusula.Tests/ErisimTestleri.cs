@@ -9,9 +9,6 @@ namespace HukukPusula.Tests;
 // Issue 6: erişim kuralı, durum özetinin onayı ve e-postası.
 public class ErisimTestleri
 {
-    static Kayit Kullanici(Uygulama app, string rol) =>
-        app.Db.Satir("SELECT * FROM sistem_kullanici WHERE rol = ? ORDER BY id LIMIT 1", rol) ?? throw new Hata("Test kullanıcısı yok: " + rol);
-
     static long Kaydet(Uygulama app, string tablo, Kayit k) => app.Kaydet(tablo, k, null, null, KaydetSecenek.SessizSecenek);
 
     static long Muvekkil(Uygulama app, string? eposta = null) => Kaydet(app, "muvekkil", new Kayit
@@ -27,11 +24,11 @@ public class ErisimTestleri
     public void StajyerBaskaAvukatinOzelNitelikliDosyasiniGormez()
     {
         var app = Ortak.YeniUygulama();
-        var av = Kullanici(app, "avukat");
+        var av = Ortak.Kullanici(app, "avukat");
         var muv = Muvekkil(app);
         long ozel = Dosya(app, muv, av.Id, 1, "Sağlık verisi"), olagan = Dosya(app, muv, av.Id, 0, "Kira alacağı");
         long ozelDurusma = Durusma(app, ozel, 10), olaganDurusma = Durusma(app, olagan, 11);
-        Hkp.Olarak(app, Kullanici(app, "stajyer"), () =>
+        Hkp.Olarak(app, Ortak.Kullanici(app, "stajyer"), () =>
         {
             var dosyalar = app.Listele("dosya", Hkp.ErisimKosulu(app, "id")).Select(k => k.Id).ToList();
             Assert.Contains(olagan, dosyalar);
@@ -52,7 +49,7 @@ public class ErisimTestleri
     public void MetniOnaylaMetniSaklarSonrakiDurusmayiIsaretlerBosMetniReddeder()
     {
         var app = Ortak.YeniUygulama();
-        var av = Kullanici(app, "avukat");
+        var av = Ortak.Kullanici(app, "avukat");
         var muv = Muvekkil(app);
         var dosya = Dosya(app, muv, av.Id, 0, "Kira alacağı");
         Dosya(app, muv, av.Id, 1, "Sağlık verisi");

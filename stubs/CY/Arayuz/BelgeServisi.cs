@@ -17,11 +17,14 @@ public static class BelgeServisi
         var n = basliklar.Length;
         b.Bloklar.Add((e, g) =>
         {
-            // Columns share the width by their longest text (bounded), so short number columns stay narrow.
-            var agirlik = Enumerable.Range(0, n).Select(i => (double)Math.Clamp(liste.Append(toplam ?? []).Append(basliklar)
-                .Where(s => s.Count == n).Max(s => s[i].Replace("**", "").Length), 4, 40)).ToArray();
-            var t = BelgeIcerigi.Tablo(e, [.. agirlik.Select(a => g * a / agirlik.Sum())]);
-            t.Format.Font.Size = 8.5;
+            // Each column's natural width follows its longest text (about 5 pt a character at 8.5 pt).
+            // Columns that fit their even share keep it, so numbers and dates do not wrap; the
+            // long text columns share what is left.
+            var dogal = Enumerable.Range(0, n).Select(i => liste.Append(toplam ?? []).Append(basliklar)
+                .Where(s => s.Count == n).Max(s => s[i].Replace("**", "").Length) * 5.0 + 8).ToArray();
+            var kisa = dogal.Where(d => d <= g / n).Sum();
+            var uzun = dogal.Sum() - kisa;
+            var t = BelgeIcerigi.Tablo(e, [.. dogal.Select(d => uzun == 0 ? d * g / kisa : d <= g / n ? d : d * (g - kisa) / uzun)]);
             t.Borders.Bottom.Width = 0.5;
             t.Borders.Bottom.Color = BelgeIcerigi.Cizgi;
             void Satir(IReadOnlyList<string> hucreler, Action<Row>? bicim = null)
@@ -50,6 +53,6 @@ public static class BelgeServisi
         var ad = app.GorunumAdi(varlik, kayit);
         var b = Yazici(app, baslik, ad, null, Saat.Bugun);
         app.Davranis.Belgeler[kod](b, kayit, app);
-        return DisaAktar.Yaz(app, b, baslik + " - " + ad);
+        return DisaAktar.Yaz(app, b, baslik + " - " + Tr.Kisalt(ad, 60));
     }
 }

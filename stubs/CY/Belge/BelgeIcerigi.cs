@@ -46,7 +46,7 @@ public class BelgeIcerigi
         var liste = satirlar.ToList();
         Bloklar.Add((e, g) =>
         {
-            var t = Tablo(e, [g * 0.4, g * 0.2]);
+            var t = Tablo(e, [g * 0.5, g * 0.2]);
             t.Rows.Alignment = RowAlignment.Right;
             for (int i = 0; i < liste.Count; i++)
             {
@@ -96,7 +96,6 @@ public class BelgeIcerigi
     public void Imzalar(params Imza[] imzalar) => Bloklar.Add((e, g) =>
     {
         var t = Tablo(e, [.. imzalar.Select(_ => g / imzalar.Length)]);
-        t.Rows.Alignment = RowAlignment.Center;
         var r = t.AddRow();
         for (int i = 0; i < imzalar.Length; i++)
         {

@@ -81,7 +81,13 @@ public class Kosul
                 parcalar.Add(degil ? $"({alan} IS NULL OR {alan} <> ?)" : $"{alan} {op} ?");
             }
         }
-        parcalar.AddRange(hamlar.Select(h => "(" + h + ")"));
+        // In a raw fragment the ":kullanici" placeholder is bound as a parameter too.
+        foreach (var h in hamlar)
+        {
+            var bolum = h.Split(":kullanici");
+            for (var i = 1; i < bolum.Length; i++) p.Add(kullanici);
+            parcalar.Add("(" + string.Join("?", bolum) + ")");
+        }
         return string.Join(" AND ", parcalar);
     }
 }
