@@ -111,14 +111,20 @@ public class ErisimTestleri
         var konusma = new StringBuilder();
         yaz.WriteLine("220 test");
         bool veri = false;
-        for (string? satir; (satir = oku.ReadLine()) != null;)
+        // The client may close right after QUIT, before the goodbye can be written.
+        try
         {
-            konusma.Append(satir).Append('\n');
-            if (veri) { if (satir == ".") { veri = false; yaz.WriteLine("250 OK"); } continue; }
-            var komut = satir.Split(' ')[0].ToUpperInvariant();
-            if (komut == "QUIT") { yaz.WriteLine("221 bye"); break; }
-            yaz.WriteLine(komut == "DATA" ? "354 devam" : "250 OK");
+            for (string? satir; (satir = oku.ReadLine()) != null;)
+            {
+                konusma.Append(satir).Append('\n');
+                if (veri) { if (satir == ".") { veri = false; yaz.WriteLine("250 OK"); } continue; }
+                var komut = satir.Split(' ')[0].ToUpperInvariant();
+                if (komut == "QUIT") { yaz.WriteLine("221 bye"); break; }
+                veri = komut == "DATA";
+                yaz.WriteLine(veri ? "354 devam" : "250 OK");
+            }
         }
+        catch (IOException) { }
         return konusma.ToString();
     });
 
