@@ -377,7 +377,7 @@ namespace HukukPusula
             {
                 var takipId = takip.Id;
                 dugmeler.Add(Ui.Buton("Kapak hesabı " + takip.Metin("takip_no"), "hayalet", "hesap",
-                    () => Gezgin.Sayfa("kapak-hesabi", new { takip_id = takipId })));
+                    () => Gezgin.Sayfa("kapak-hesabi", new { takip = takipId })));
             }
             // A button row is added only when the user can do at least one action or the file has
             // an enforcement case.
@@ -451,16 +451,16 @@ namespace HukukPusula
                 Ui.Istatistik("Vekâlet ücreti", Tr.ParaBicim(k.Ondalik("vekalet_ucreti")), "terazi", "mor",
                     "Masraf: " + Tr.ParaBicim(k.Ondalik("toplam_masraf")))
             }, 2, 10, 0));
-            var dugmeler = new List<UIElement> { Ui.Buton("Kapak hesabı", "ikincil", "hesap", () => Gezgin.Sayfa("kapak-hesabi", new { takip_id = id })) };
+            var dugmeler = new List<UIElement> { Ui.Buton("Kapak hesabı", "ikincil", "hesap", () => Gezgin.Sayfa("kapak-hesabi", new { takip = id })) };
             var dosyaId = k.TamVeyaNull("dosya_id");
             var muvekkilId = k.TamVeyaNull("muvekkil_id");
             if (app.Kimlik.Izin("tahsilat", "yaz"))
                 dugmeler.Add(Ui.Buton("İcra tahsilatı ekle", "hayalet", "cuzdan", () => Gezgin.YeniKayit("tahsilat",
                     new { icra_takip_id = id, dosya_id = dosyaId, muvekkil_id = muvekkilId,
-                          tur = "icra_tahsilati", karsilik_turu = "icra_reddiyat" })));
+                          tur = "icra_tahsilati", odeme_sekli = "icra_reddiyat" })));
             if (app.Kimlik.Izin("masraf", "yaz"))
                 dugmeler.Add(Ui.Buton("Masraf ekle", "hayalet", "fis", () => Gezgin.YeniKayit("masraf",
-                    new { icra_takip_id = id, dosya_id = dosyaId, kategori = "icra_masrafi" })));
+                    new { icra_takip_id = id, dosya_id = dosyaId, tur = "icra_masrafi" })));
             dikey.Children.Add(Dugmeler(dugmeler.ToArray()));
             return Ui.Bolum("Takip özeti", dikey);
         }
@@ -513,7 +513,7 @@ namespace HukukPusula
                         "Sıradaki taksiti tahsil et (" + Tr.TarihBicim(siradaki["vade_tarihi"]) + ")",
                         "ikincil", "cuzdan", () => Gezgin.YeniKayit("tahsilat",
                             new { ucret_taksit_id = taksitId, muvekkil_id = muvekkilId, dosya_id = dosyaId,
-                                  karsilik_turu = "vekalet_ucreti", tutar = kalan }))));
+                                  tur = "vekalet_ucreti", brut_tutar = kalan }))));
                 }
             }
             return Ui.Bolum("Ücret özeti", dikey);

@@ -351,20 +351,20 @@ namespace HukukPusula
             // calculator and bulk enforcement samples use fixed inputs and are always produced.
             if (istinaf != null)
                 yield return new EkranSenaryosu("sayfa-sure-hesaplayici-sonuc", "s:sure-hesaplayici",
-                    new { sure_tanim_id = istinaf.Id, teblig = Hkp.TarihMetni(Saat.Bugun.AddDays(-3)),
-                        dosya_id = davaci?.Id ?? 0L });
+                    new { tanim = istinaf.Id, bas = Hkp.TarihMetni(Saat.Bugun.AddDays(-3)),
+                        dosya = davaci?.Id ?? 0L });
             // Kapak hesabı: en çok tahsilatı olan takip.
             var takip = app.Db.DegerTam("SELECT icra_takip_id FROM tahsilat WHERE tur = 'icra_tahsilati' AND icra_takip_id IS NOT NULL GROUP BY icra_takip_id ORDER BY COUNT(*) DESC, icra_takip_id LIMIT 1");
             if (takip != 0)
-                yield return new EkranSenaryosu("sayfa-kapak-hesabi-takip", "s:kapak-hesabi", new { takip_id = takip });
+                yield return new EkranSenaryosu("sayfa-kapak-hesabi-takip", "s:kapak-hesabi", new { takip });
             // Durum özeti: en çok açık dosyası olan müvekkil.
             var muv = app.Db.DegerTam("SELECT muvekkil_id FROM dosya WHERE durum IN ('acik','beklemede') AND COALESCE(ozel_nitelikli, 0) = 0 AND tur <> 'icra' GROUP BY muvekkil_id ORDER BY COUNT(*) DESC, muvekkil_id LIMIT 1");
             if (muv != 0)
-                yield return new EkranSenaryosu("sayfa-durum-ozeti-muvekkil", "s:durum-ozeti", new { muvekkil_id = muv });
+                yield return new EkranSenaryosu("sayfa-durum-ozeti-muvekkil", "s:durum-ozeti", new { muvekkil = muv });
             yield return new EkranSenaryosu("sayfa-ucret-hesaplayici-hesap", "s:ucret-hesaplayici",
-                new { tarife = "asliye_hukuk", deger = "750000", muvekkil_vekalet = "120000", muvekkil_masraf = "10000", satir = "net" });
-            yield return new EkranSenaryosu("sayfa-toplu-icra-kesinlesme", "s:toplu-icra", new { mod = "kesinlesme" });
-            yield return new EkranSenaryosu("sayfa-toplu-icra-islem", "s:toplu-icra", new { mod = "islem" });
+                new { mahkeme = "asliye_hukuk", dava_degeri = "750000", tutar = "120000", yon = "net" });
+            yield return new EkranSenaryosu("sayfa-toplu-icra-kesinlesme", "s:toplu-icra", new { sekme = "kesinlesme" });
+            yield return new EkranSenaryosu("sayfa-toplu-icra-islem", "s:toplu-icra", new { sekme = "islem" });
             // Kontrol onayı bekleyen bir süre kaydı.
             var bekleyen = app.Listele("sure_takip", new Kosul { ["durum"] = "bekliyor", ["kontrol_onayi"] = 0 }, "gecerli_son_gun ASC", 1).FirstOrDefault();
             if (bekleyen != null)

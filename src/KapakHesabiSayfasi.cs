@@ -122,7 +122,7 @@ public static class KapakHesabiSayfasi
         {
           // The page is refreshed only when a record was actually created; a cancelled form
           // returns null.
-          if (Gezgin.YeniKayit("tahsilat", new { tur = "muvekkile_aktarim", takip = takipId, dosya = dosyaId, muvekkil = muId, tutar = a.Oneri, odeme = "havale_eft" }) != null) b.Yenile();
+          if (Gezgin.YeniKayit("tahsilat", new { tur = "muvekkile_aktarim", icra_takip_id = takipId, dosya_id = dosyaId, muvekkil_id = muId, brut_tutar = a.Oneri, odeme_sekli = "havale_eft" }) != null) b.Yenile();
         })));
       }
       liste.Children.Add(Kart(aktarimKart, "Müvekkile aktarım"));

@@ -124,7 +124,7 @@ public static class UcretHesaplayiciSayfasi
             var maktu = sozlesmeUcreti > 0 ? sozlesmeUcreti : tf.Ucret;
             var dd = davaDegeri > 0 ? (decimal?)davaDegeri : null;
             ((Panel)kart).Children.Add(HkpArayuz.Dugmeler(
-                Ui.Buton("Bu değerlerle ücret sözleşmesi aç", "ikincil", "duzenle", () => Gezgin.YeniKayit("ucret_sozlesmesi", new { mahkeme, dava = dd, maktu, tur = "maktu" }))));
+                Ui.Buton("Bu değerlerle ücret sözleşmesi aç", "ikincil", "duzenle", () => Gezgin.YeniKayit("ucret_sozlesmesi", new { mahkeme_turu = mahkeme, dava_degeri = dd, maktu_tutar = maktu, ucret_turu = "maktu" }))));
         }
         ((Panel)kart).Children.Add(HkpArayuz.Not("Tarife değerleri Ayarlar › Program ayarları › AAÜT tablolarından okunur; her yıl Resmî Gazete'de yayımlanan tarifeyle güncelleyin. Ceza mahkemelerinde nispi ücret uygulanmaz."));
 
@@ -167,7 +167,7 @@ public static class UcretHesaplayiciSayfasi
                 var brutTutar = hn.Brut;
                 var kdvOran = kdv;
                 ((Panel)kart2).Children.Add(HkpArayuz.Dugmeler(
-                    Ui.Buton("Tahsilat kaydı oluştur", "ikincil", "cuzdan", () => Gezgin.YeniKayit("tahsilat", new { tur = "vekalet_ucreti", tutar = brutTutar, kdv = kdvOran }))));
+                    Ui.Buton("Tahsilat kaydı oluştur", "ikincil", "cuzdan", () => Gezgin.YeniKayit("tahsilat", new { tur = "vekalet_ucreti", brut_tutar = brutTutar, kdv_orani = kdvOran }))));
             }
         }
         ((Panel)kart2).Children.Add(HkpArayuz.Not("Netten brüte: brüt = net / (1 + KDV − stopaj). Makbuz GİB e-SMM portalında ya da entegratörde düzenlenir; numarasını tahsilat kaydına yazın. Masraf avansına KDV ve stopaj uygulanmaz."));

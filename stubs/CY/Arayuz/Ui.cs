@@ -307,7 +307,7 @@ public static class Ui
     }
 
     // Colour names of the sector code (badges, tiles) and message kinds (Uyari, Bildir).
-    private static Color Renk(string ad) => (Color)ColorConverter.ConvertFromString(ad switch
+    internal static Color Renk(string ad) => (Color)ColorConverter.ConvertFromString(ad switch
     {
         "kirmizi" or "hata" => "#c0392b",
         "yesil" or "basari" => "#1e8449",
@@ -318,5 +318,5 @@ public static class Ui
         _ => "#707b7c",
     });
 
-    private static SolidColorBrush Acik(Color r) => new(Color.FromArgb(36, r.R, r.G, r.B));
+    internal static SolidColorBrush Acik(Color r) => new(Color.FromArgb(36, r.R, r.G, r.B));
 }
