@@ -159,12 +159,12 @@ public static class Tr
         return (10 - toplam % 10) % 10 == r[9] - '0';
     }
 
-    /// <summary>The identity number's two check digits; a foreigners' number (starting with 99) is accepted only when asked.</summary>
-    public static bool TcknGecerli(string tckn, bool yabanciKabul)
+    /// <summary>The identity number's two check digits; an empty number counts as valid only when asked.</summary>
+    public static bool TcknGecerli(string tckn, bool bosGecerli)
     {
         var r = (tckn ?? "").Trim();
+        if (r.Length == 0) return bosGecerli;
         if (r.Length != 11 || !r.All(char.IsDigit) || r[0] == '0') return false;
-        if (r.StartsWith("99") && !yabanciKabul) return false;
         var d = r.Select(c => c - '0').ToArray();
         var tek = d[0] + d[2] + d[4] + d[6] + d[8];
         var cift = d[1] + d[3] + d[5] + d[7];
