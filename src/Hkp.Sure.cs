@@ -265,11 +265,12 @@ public static partial class Hkp
         var ulasma = Gun(e.Metin("ulasma_tarihi"));
         if (ulasma.Length > 0)
         {
-            // e-Tebligat: ulaştığı günden sonraki 5. gün tebliğ sayılır; girilen tebliğ tarihi ancak ulaşma/yol değişince ezilir.
+            // e-Tebligat: ulaştığı günden sonraki 5. gün tebliğ sayılır; girilen tebliğ tarihi ancak ulaşma/yol değişince ezilir
+            // (elden/postaya düzeltilen evrakta eski +5 gün kalırsa süre geç biter).
             bool degisti = eski != null && (Gun(eski.Metin("ulasma_tarihi")) != ulasma || eski.Metin("teblig_yolu") != e.Metin("teblig_yolu"));
             if (e.Metin("teblig_yolu") is "uets_e_tebligat" or "kep" && (e.Bos("teblig_tarihi") || degisti))
                 e["teblig_tarihi"] = TarihMetni(TarihNesne(ulasma).AddDays(5));
-            else if (e.Bos("teblig_tarihi")) e["teblig_tarihi"] = ulasma;
+            else if (e.Bos("teblig_tarihi") || degisti) e["teblig_tarihi"] = ulasma;
         }
         if (e.Tam("sure_dogurur_mu") == 1 && e.Bos("sure_tanimi_id"))
         {
