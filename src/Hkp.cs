@@ -112,10 +112,7 @@ public static partial class Hkp
     public static decimal Yuvarla(decimal x, int basamak) => Math.Round(x, basamak, MidpointRounding.AwayFromZero);
 
     // ── Tarih ───────────────────────────────────────────────────────────
-    static readonly string[] Bicimler = ["yyyy-MM-dd", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-dd HH:mm", "yyyy-MM-ddTHH:mm:ss", "dd.MM.yyyy", "dd.MM.yyyy HH:mm"];
-
-    static DateTime? Coz(string? s) =>
-        DateTime.TryParseExact((s ?? "").Trim(), Bicimler, Inv, DateTimeStyles.None, out var t) ? t : null;
+    static DateTime? Coz(string? s) => Cevir.Tarih(s);
 
     // Tarih kısmı, yyyy-MM-dd; çözülemeyen metnin ilk 10 karakteri.
     public static string Gun(string? tarihSaat) =>

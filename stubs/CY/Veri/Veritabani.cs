@@ -18,8 +18,6 @@ public class Veritabani
         Sorgu("PRAGMA journal_mode = WAL");
     }
 
-    internal void Kapat() => baglanti.Dispose();
-
     SqliteCommand Komut(string sql, object?[] p)
     {
         var k = baglanti.CreateCommand();
