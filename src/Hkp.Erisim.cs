@@ -21,9 +21,9 @@ public static partial class Hkp
     {
         var k = new Kosul();
         if (Kisitsiz(app)) return k;
-        // ":kullanici" is bound by the platform as the session user's id.
+        var ben = Ben(app);
         k.Add($"(`{alan}` IS NULL OR `{alan}` IN (SELECT id FROM dosya WHERE COALESCE(ozel_nitelikli,0)=0 " +
-              "OR sorumlu_avukat=:kullanici OR yardimci_avukat=:kullanici OR stajyer_id=:kullanici))");
+              $"OR sorumlu_avukat={ben} OR yardimci_avukat={ben} OR stajyer_id={ben}))");
         return k;
     }
 
@@ -47,8 +47,9 @@ public static partial class Hkp
         var dosyalar = tekDosya is { } tek
             ? (app.Bul("dosya", tek) is { } td ? [td] : new List<Kayit>())
             : app.Listele("dosya", new Kosul { ["muvekkil_id"] = muvekkilId, ["durum"] = new[] { "acik", "beklemede" } }, "dosya_no ASC");
+        // "> ''" leaves out both NULL and empty decisions ("!=" would keep NULL).
         return dosyalar.Select(d => new DurumSatiri(d,
-            app.Listele("durusma", new Kosul { ["dosya_id"] = d.Id, ["ara_karar !="] = "", ["tarih_saat <="] = Tr.Simdi() }, "tarih_saat DESC", 1).FirstOrDefault(),
+            app.Listele("durusma", new Kosul { ["dosya_id"] = d.Id, ["ara_karar >"] = "", ["tarih_saat <="] = Tr.Simdi() }, "tarih_saat DESC", 1).FirstOrDefault(),
             app.Listele("durusma", new Kosul { ["dosya_id"] = d.Id, ["sonuc"] = "bekliyor", ["tarih_saat >="] = Tr.Bugun() }, "tarih_saat ASC", 1).FirstOrDefault(),
             app.Listele("icra_takip", new Kosul { ["dosya_id"] = d.Id }, "id ASC", 1).FirstOrDefault())).ToList();
     }
@@ -65,8 +66,9 @@ public static partial class Hkp
             if (d.Tam("ozel_nitelikli") == 1) { s.Add(d.Metin("dosya_no") + ": Dosyanızda gelişme var, lütfen büromuzu arayınız."); continue; }
             var mahkeme = (d.Metin("mahkeme_adi") + " " + d.Metin("esas_no")).Trim();
             s.Add(d.Metin("dosya_no") + " — " + d.Metin("konu") + (mahkeme.Length > 0 ? " (" + mahkeme + ")" : ""));
-            s.Add(d.Metin("durum_ozeti").Trim() is { Length: > 0 } ozet ? ozet
-                : "Aşama: " + (d.Metin("tur") == "icra" && x.Icra != null ? Etiket(IcraAsamalari, x.Icra.Metin("asama")) : app.Goster("dosya", "asama", d["asama"])));
+            var asama = d.Metin("tur") == "icra" && x.Icra != null ? Etiket(IcraAsamalari, x.Icra.Metin("asama")) : app.Goster("dosya", "asama", d["asama"]);
+            if (d.Metin("durum_ozeti").Trim() is { Length: > 0 } ozet) s.Add(ozet);
+            else if (asama.Length > 0) s.Add("Aşama: " + asama);
             if (x.SonAraKarar is { } a)
                 s.Add("Son ara karar (" + Tr.TarihBicim(a["tarih_saat"]) + "): " + Tr.Kisalt(a.Metin("ara_karar"), 200));
             if (x.Sonraki is { } n)

@@ -304,7 +304,8 @@ public static partial class Hkp
     public static Kayit MasrafKaydetOnce(Uygulama app, Kayit m)
     {
         var takip = m.Bos("icra_takip_id") ? null : app.Bul("icra_takip", m.Tam("icra_takip_id"));
-        if (m.Bos("dosya_id") && takip != null) m["dosya_id"] = takip.TamVeyaNull("dosya_id");
+        // Gider bir takibe bağlıysa dosyası (ve müvekkili) o takipten gelir; taşınan gider eskisinde kalmaz.
+        if (takip != null) m["dosya_id"] = takip.TamVeyaNull("dosya_id");
         // Avans hesabı, ekstre ve avans talebi masrafı müvekkile göre süzer.
         var muvekkil = app.Bul("dosya", m.Tam("dosya_id"))?.TamVeyaNull("muvekkil_id") ?? takip?.TamVeyaNull("muvekkil_id");
         if (muvekkil != null) m["muvekkil_id"] = muvekkil;

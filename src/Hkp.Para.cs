@@ -17,8 +17,13 @@ public static partial class Hkp
         var kaynak = !k.Bos("ucret_taksit_id") ? app.Db.Satir("SELECT s.muvekkil_id, s.dosya_id FROM ucret_taksit t JOIN ucret_sozlesmesi s ON s.id = t.ucret_sozlesmesi_id WHERE t.id = ?", k.Tam("ucret_taksit_id"))
             : !k.Bos("icra_takip_id") ? app.Db.Satir("SELECT muvekkil_id, dosya_id FROM icra_takip WHERE id = ?", k.Tam("icra_takip_id"))
             : !k.Bos("dosya_id") ? app.Db.Satir("SELECT muvekkil_id, id AS dosya_id FROM dosya WHERE id = ?", k.Tam("dosya_id")) : null;
+        // A link moved on an update brings its own client and file.
+        var bagDegisti = eski != null && new[] { "ucret_taksit_id", "icra_takip_id", "dosya_id" }.Any(a => k.Tam(a) != eski.Tam(a));
         foreach (var a in new[] { "muvekkil_id", "dosya_id" })
-            if (kaynak != null && k.Bos(a)) k[a] = kaynak[a];
+            if (kaynak != null && (k.Bos(a) || bagDegisti)) k[a] = kaynak[a];
+        // An undated collection would fall out of the case's collected total.
+        if (k.Bos("tarih")) k["tarih"] = Tr.Bugun();
+        if (!k.Bos("esmm_no") && k.Bos("esmm_tarihi")) k["esmm_tarihi"] = k["tarih"];
 
         // Fees (and the opposing party's fee, paid to the lawyer) need an e-SMM; advances and
         // enforcement money carry no tax even when a rate was sent.
@@ -26,11 +31,15 @@ public static partial class Hkp
         var ucret = UcretTurleri.Contains(tur);
         var smm = ucret || tur == "karsi_vekalet_ucreti";
         decimal kdv = 0, stopaj = 0;
+        // The edit form sends the stored rates back: after a change of type or client they are
+        // worked out again, unless the user changed the rate itself.
+        var yeniden = eski != null && (tur != eski.Metin("tur") || k.Tam("muvekkil_id") != eski.Tam("muvekkil_id"));
+        bool Secilmis(string a) => !k.Bos(a) && !(yeniden && k.Ondalik(a) == eski!.Ondalik(a));
         if (smm)
         {
-            kdv = k.Bos("kdv_orani") ? app.SektorAyarOndalik("kdv_orani", 20m) : k.Ondalik("kdv_orani");
+            kdv = Secilmis("kdv_orani") ? k.Ondalik("kdv_orani") : app.SektorAyarOndalik("kdv_orani", 20m);
             // Withholding only when the client itself is a withholding agent.
-            stopaj = !k.Bos("stopaj_orani") ? k.Ondalik("stopaj_orani")
+            stopaj = Secilmis("stopaj_orani") ? k.Ondalik("stopaj_orani")
                 : ucret && app.Db.DegerTam("SELECT tevkifat_sorumlusu_mu FROM muvekkil WHERE id = ?", k.Tam("muvekkil_id")) == 1
                     ? app.SektorAyarOndalik("stopaj_orani", 20m) : 0m;
         }
@@ -139,6 +148,8 @@ public static partial class Hkp
             throw new Hata("Faturalanmış zaman kaydı değiştirilemez.");
         if (!z.Bos("dosya_id")) z["muvekkil_id"] = app.Db.DegerTam("SELECT muvekkil_id FROM dosya WHERE id = ?", z.Tam("dosya_id"));
         if (z.Bos("avukat")) z["avukat"] = Ben(app);
+        // An undated entry would never fall in a billing period.
+        if (z.Bos("tarih")) z["tarih"] = Tr.Bugun();
         var fatura = z.Bos("faturalanabilir") ? 1L : z.Tam("faturalanabilir");
         z["faturalanabilir"] = fatura;
         z["faturalandi"] = fatura == 1 ? z.Tam("faturalandi") : 0L;

@@ -158,8 +158,7 @@ public static partial class Hkp
     public static SureSonucu TanimlaHesapla(Uygulama app, Kayit tanim, string baslangic, bool dosyaTabi)
     {
         var kanun = tanim.Metin("kanun");
-        bool uzar = tanim.Bos("adli_tatilde_uzar") ? kanun != "iik" : tanim.Tam("adli_tatilde_uzar") != 0;
-        var s = SureHesapla(app, baslangic, (int)tanim.Tam("miktar"), tanim.Metin("birim"), uzar, kanun == "cmk" ? 3 : 7, dosyaTabi);
+        var s = SureHesapla(app, baslangic, (int)tanim.Tam("miktar"), tanim.Metin("birim"), tanim.Tam("adli_tatilde_uzar") != 0, kanun == "cmk" ? 3 : 7, dosyaTabi);
         s.Adimlar.Insert(0, "Dayanak: " + Etiket(Kanunlar, kanun) + " md. " + tanim.Metin("madde") + " — " + tanim.Metin("ad") + ": "
             + tanim.Tam("miktar") + " " + Etiket(SureBirimleri, tanim.Metin("birim")));
         return s;
@@ -190,7 +189,7 @@ public static partial class Hkp
         if (k.Tam("kontrol_onayi") == 1 && (eski == null || eski.Tam("kontrol_onayi") != 1))
         {
             if (!AvukatRolleri.Contains(app.Kimlik.Rol ?? "")) throw new Hata("Süre onayını yalnızca avukat verebilir.");
-            if (Ben(app) == sorumlu) throw new Hata("Sürenin sorumlusu kendi süresini onaylayamaz.");
+            if (Ben(app) == sorumlu || Ben(app) == eski?.Tam("sorumlu")) throw new Hata("Sürenin sorumlusu kendi süresini onaylayamaz.");
             k["onaylayan"] = Ben(app);
             k["onay_tarihi"] = Tr.Simdi();
         }

@@ -54,6 +54,9 @@ public class ErisimTestleri
         var dosya = Dosya(app, muv, av.Id, 0, "Kira alacağı");
         Dosya(app, muv, av.Id, 1, "Sağlık verisi");
         var durusma = Durusma(app, dosya, 12);
+        // The last past hearing with a decision is reported; a later one without a decision is not.
+        app.Kaydet("durusma", new Kayit { ["ara_karar"] = "Bilirkişi incelemesine karar verildi." }, Durusma(app, dosya, -20));
+        Durusma(app, dosya, -5);
 
         Assert.False(DurumOzetiSayfasi.MetniOnayla(app, muv, null, " \r\n "));
         Assert.Contains(app.BildirimleriAl(), b => b.Tur == "hata");
@@ -64,6 +67,8 @@ public class ErisimTestleri
         Assert.Contains("Sonraki duruşma: " + Tr.TarihSaatBicim(app.Bul("durusma", durusma)!["tarih_saat"]) + " · Salon 3", taslak);
         Assert.Contains("Dosyanızda gelişme var, lütfen büromuzu arayınız.", taslak);
         Assert.DoesNotContain("Sağlık verisi", taslak);
+        Assert.Contains("Son ara karar (" + Tr.TarihBicim(Tr.TarihEkle(Tr.Bugun(), -20)) + "): Bilirkişi incelemesine karar verildi.", taslak);
+        Assert.DoesNotContain("Aşama:", taslak);   // the file has no stage
 
         Assert.True(DurumOzetiSayfasi.MetniOnayla(app, muv, null, taslak.Replace("\n", "\r\n")));
         Assert.Equal(taslak, app.Bul("muvekkil", muv)!.Metin("son_bilgilendirme_metni"));

@@ -109,6 +109,34 @@ public class KuralTestleri
     }
 
     [Fact]
+    public void ParaDuzenlemeFormuOranBagTarihVeMasrafTasimasi()
+    {
+        // The edit form sends every stored field back, with the changed ones.
+        long Duzenle(string t, long id, Kayit degisen) { var k = B(t, id); foreach (var (a, v) in degisen) k[a] = v; return Yaz(t, k, id); }
+        var (ozel, tevkifatli) = (Muv(), Muv(tevkifat: 1));
+        // An advance retyped as a fee gets VAT; undated, it is dated today and its e-SMM date follows.
+        var avans = Yaz("tahsilat", new Kayit { ["tur"] = "masraf_avansi", ["dosya_id"] = Dosya(muv: ozel), ["brut_tutar"] = 3000, ["esmm_no"] = "GIB1" });
+        Duzenle("tahsilat", avans, new Kayit { ["tur"] = "vekalet_ucreti" });
+        Assert.Equal((600m, Tr.Bugun(), Tr.Bugun()), (B("tahsilat", avans).Ondalik("kdv_tutari"), B("tahsilat", avans).Metin("tarih"), B("tahsilat", avans).Metin("esmm_tarihi")));
+        // A fee moved to a withholding agent's file takes that client and its withholding.
+        var ucret = Yaz("tahsilat", new Kayit { ["tarih"] = Tr.Bugun(), ["tur"] = "vekalet_ucreti", ["dosya_id"] = Dosya(muv: ozel), ["brut_tutar"] = 10000 });
+        Duzenle("tahsilat", ucret, new Kayit { ["dosya_id"] = Dosya(muv: tevkifatli) });
+        var u = B("tahsilat", ucret);
+        Assert.Equal((tevkifatli, 2000m, 10000m), (u.Tam("muvekkil_id"), u.Ondalik("stopaj_tutari"), u.Ondalik("net_tahsil")));
+
+        // An undated collection counts in the case's total; an expense moved to another client's case follows it.
+        long Takip(long muv) => Yaz("icra_takip", new Kayit { ["muvekkil_id"] = muv, ["borclu_ozet"] = "Borçlu" }, null, [Asil(10000)]);
+        var (k1, k2) = (Takip(ozel), Takip(tevkifatli));
+        Yaz("tahsilat", new Kayit { ["icra_takip_id"] = k1, ["tur"] = "icra_tahsilati", ["brut_tutar"] = 1000 });
+        Assert.Equal(1000m, B("icra_takip", k1).Ondalik("tahsil_edilen"));
+        var masraf = Yaz("masraf", new Kayit { ["icra_takip_id"] = k1, ["tur"] = "tebligat", ["tutar"] = 250 });
+        Duzenle("masraf", masraf, new Kayit { ["icra_takip_id"] = k2 });
+        Assert.Equal((0m, -250m), (Hkp.AvansBakiyesi(app, ozel), Hkp.AvansBakiyesi(app, tevkifatli)));
+        // A zero tens digit leaves no double space in the amount in words.
+        Assert.Equal("bin iki yüz beş Türk lirası yetmiş beş kuruş", Tr.Yaziyla(1205.75m));
+    }
+
+    [Fact]
     public void ErisimGizliEvrakTakipBagiVekaletnameGorevVeDosyaKancalari()
     {
         var av = Ortak.Kullanici(app, "avukat");

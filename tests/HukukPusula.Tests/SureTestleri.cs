@@ -26,6 +26,11 @@ public class SureTestleri
         Assert.Contains(app.BildirimleriAl(), b => b.Tur == "hata");
         Assert.Equal(0, app.Bul("sure_takip", sid)!.Tam("kontrol_onayi"));
 
+        // Sorumlu, sorumluyu başkasına verip aynı kayıtta kendi süresini onaylayamaz.
+        Hkp.OturumAyarla(app, av1);
+        Assert.Throws<Hata>(() => app.Kaydet("sure_takip", new Kayit
+            { ["sorumlu"] = av2.Id, ["kontrol_eden"] = Kullanici("yonetici").Id, ["kontrol_onayi"] = 1 }, sid));
+
         // Sorumlu olmayan avukat onaylar; "tamamla" süreyi kapatır.
         Hkp.OturumAyarla(app, av2);
         Assert.Equal(1, SureHesaplayiciSayfasi.TopluIslemYap(app, "onayla", [sid], false));

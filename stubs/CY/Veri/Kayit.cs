@@ -81,13 +81,7 @@ public class Kosul
                 parcalar.Add(degil ? $"({alan} IS NULL OR {alan} <> ?)" : $"{alan} {op} ?");
             }
         }
-        // In a raw fragment the ":kullanici" placeholder is bound as a parameter too.
-        foreach (var h in hamlar)
-        {
-            var bolum = h.Split(":kullanici");
-            for (var i = 1; i < bolum.Length; i++) p.Add(kullanici);
-            parcalar.Add("(" + string.Join("?", bolum) + ")");
-        }
+        foreach (var h in hamlar) parcalar.Add("(" + h + ")");
         return string.Join(" AND ", parcalar);
     }
 }

@@ -16,21 +16,9 @@ public static class Tr
     public static string Bugun() => Saat.Bugun.ToString("yyyy-MM-dd", Inv);
     public static string Simdi() => Saat.Simdi.ToString("yyyy-MM-dd HH:mm:ss", Inv);
 
-    /// <summary>Adds day/week/month/year (or hour/minute) units; a date-time keeps its time.</summary>
-    public static string TarihEkle(string tarih, int miktar, string birim = "day")
-    {
-        var t = Cevir.Tarih(tarih) ?? Saat.Bugun;
-        t = birim switch
-        {
-            "week" or "hafta" => t.AddDays(7 * miktar),
-            "month" or "ay" => t.AddMonths(miktar),
-            "year" or "yil" => t.AddYears(miktar),
-            "hour" or "saat" => t.AddHours(miktar),
-            "minute" or "dakika" => t.AddMinutes(miktar),
-            _ => t.AddDays(miktar),
-        };
-        return t.ToString(tarih.Length > 10 ? "yyyy-MM-dd HH:mm:ss" : "yyyy-MM-dd", Inv);
-    }
+    /// <summary>Adds days (the only unit src passes); a date-time keeps its time.</summary>
+    public static string TarihEkle(string tarih, int miktar, string birim = "day") =>
+        (Cevir.Tarih(tarih) ?? Saat.Bugun).AddDays(miktar).ToString(tarih.Length > 10 ? "yyyy-MM-dd HH:mm:ss" : "yyyy-MM-dd", Inv);
 
     /// <summary>Whole days from bas to bit (bit − bas); 0 when either is not a date.</summary>
     public static int GunFarki(object? bas, object? bit) =>
@@ -92,10 +80,9 @@ public static class Tr
             {
                 var u = (int)(n % 1000);
                 if (u == 0) continue;
-                var s = (u / 100 > 1 ? Birler[u / 100] + " " : "") + (u / 100 > 0 ? "yüz " : "") + Onlar[u / 10 % 10] + " " + Birler[u % 10];
-                // Turkish says "bin", not "bir bin".
-                if (i == 1 && u == 1) s = "";
-                parcalar.Insert(0, (s.Trim() + " " + Binler[i]).Trim());
+                // Turkish says "bin", not "bir bin"; empty parts (a zero digit) are left out.
+                string[] s = i == 1 && u == 1 ? [] : [u / 100 > 1 ? Birler[u / 100] : "", u / 100 > 0 ? "yüz" : "", Onlar[u / 10 % 10], Birler[u % 10]];
+                parcalar.Insert(0, string.Join(" ", s.Append(Binler[i]).Where(x => x.Length > 0)));
             }
             return string.Join(" ", parcalar);
         }

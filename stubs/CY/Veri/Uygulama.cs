@@ -55,10 +55,6 @@ public class Uygulama
             var kolonlar = t.Alanlar.Values.Select(a => $"`{a.Ad}` {a.SqlTuru}" + Varsayilan(a) + (a.Benzersiz ? " UNIQUE" : ""))
                 .Append("`olusturan_id` INTEGER").Append("`olusturma_zamani` TEXT");
             Db.Sorgu($"CREATE TABLE IF NOT EXISTS `{t.Ad}` (id INTEGER PRIMARY KEY, {string.Join(", ", kolonlar)})");
-            // A database made by an older schema gets the columns added since.
-            var var = Db.Kolon($"SELECT name FROM pragma_table_info('{t.Ad}')").Select(Cevir.Metin).ToHashSet();
-            foreach (var a in t.Alanlar.Values.Where(a => !var.Contains(a.Ad)))
-                Db.Sorgu($"ALTER TABLE `{t.Ad}` ADD COLUMN `{a.Ad}` {a.SqlTuru}" + Varsayilan(a));
         }
 
         static string Varsayilan(Alan a) => a.Varsayilan switch

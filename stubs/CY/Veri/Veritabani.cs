@@ -15,7 +15,6 @@ public class Veritabani
     {
         baglanti = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = dosya, Pooling = false }.ToString());
         baglanti.Open();
-        Sorgu("PRAGMA journal_mode = WAL");
     }
 
     SqliteCommand Komut(string sql, object?[] p)
