@@ -9,6 +9,7 @@ namespace HukukPusula.Tests;
 [CollectionDefinition(nameof(BelgeTestleri), DisableParallelization = true)]
 [Collection(nameof(BelgeTestleri))]
 // Issue 7: the nine registered documents print headless to PDF; tables export as CSV.
+// Issue 14: each prints from the table the schema names for it, under the schema's Turkish title.
 public class BelgeTestleri
 {
     static string P(object? x) => Tr.ParaBicim(x);
@@ -65,19 +66,27 @@ public class BelgeTestleri
     }
 
     [Theory]
-    [InlineData("muvekkil-ekstresi"), InlineData("avans-talep"), InlineData("ucret-sozlesmesi"), InlineData("tahsilat-fisi"), InlineData("sure-hesap-belgesi"),
-     InlineData("kapak-hesabi"), InlineData("takip-talebi"), InlineData("faaliyet-raporu"), InlineData("kvkk-aydinlatma")]
-    public void BelgePdfOlarakAnaRakamiylaYazilir(string belge)
+    [InlineData("muvekkil-ekstresi", "Müvekkil ekstresi"), InlineData("avans-talep", "Avans talep yazısı"), InlineData("ucret-sozlesmesi", "Ücret sözleşmesi"),
+     InlineData("tahsilat-fisi", "Tahsilat fişi"), InlineData("sure-hesap-belgesi", "Süre hesap belgesi"), InlineData("kapak-hesabi", "Kapak hesabı"),
+     InlineData("takip-talebi", "Takip talebi"), InlineData("faaliyet-raporu", "Faaliyet raporu"), InlineData("kvkk-aydinlatma", "KVKK aydınlatma metni")]
+    public void BelgePdfOlarakAnaRakamiylaYazilir(string belge, string baslik)
     {
         var app = Ortak.YeniUygulama();
         var klasor = Directory.CreateTempSubdirectory("hkp-belge-").FullName;
         app.AyarYaz("belge_klasoru", klasor);
         var (tablo, id, beklenen) = Hazirla(app, belge);
+        Assert.Contains(belge, app.Sema.Tablo(tablo).Belgeler.Keys);
 
         Gezgin.Yazdir(tablo, id, belge);
 
-        using var pdf = PdfDocument.Open(Assert.Single(Directory.GetFiles(klasor, "*.pdf")));
-        Assert.Contains(beklenen, string.Join("\n", pdf.GetPages().Select(s => s.Text)));
+        var dosya = Assert.Single(Directory.GetFiles(klasor, "*.pdf"));
+        Assert.StartsWith(baslik + " - ", Path.GetFileName(dosya));
+        using var pdf = PdfDocument.Open(dosya);
+        Assert.Equal(baslik, pdf.Information.Title);
+        var metin = string.Join("\n", pdf.GetPages().Select(s => s.Text));
+        // PdfPig's page text leaves out the spaces between words.
+        Assert.Contains(baslik.Replace(" ", ""), metin);
+        Assert.Contains(beklenen, metin);
     }
 
     [Fact]

@@ -47,20 +47,32 @@ public static class Baslat
     // A plain list of the users; a new database first gets its administrator.
     static bool GirisYap(Uygulama app)
     {
-        if (app.Kullanicilar(false).Count == 0)
-        {
-            var ad = Ui.Metin("Ad soyad", zorunlu: true);
-            var eposta = Ui.Metin("E-posta");
-            var sifre = new PasswordBox();
-            var sifreAlani = new StackPanel();
-            Ui.Etiketle(sifreAlani, "Şifre", sifre);
-            if (!Pencere.Diyalog(null, "İlk yönetici", Ui.Dikey(10, Ui.Ipucu("Yeni veritabanı: önce büronun yöneticisini oluşturun."), ad, eposta, sifreAlani),
-                "Oluştur", () => app.KullaniciOlustur(ad.Deger.Trim(), eposta.Deger.Trim(), sifre.Password, "yonetici"))) return false;
-        }
+        if (app.Kullanicilar(false).Count == 0 && !KullaniciFormu(null, app, "yonetici")) return false;
         var liste = new ListBox { MinHeight = 160 };
         foreach (var (id, adSoyad) in app.Kullanicilar(false)) liste.Items.Add(new SecimOgesi(Cevir.Metin(id), adSoyad));
         liste.SelectedIndex = 0;
         return Pencere.Diyalog(null, app.Sektor.Marka.Ad + " — Giriş", Ui.Dikey(10, Ui.Yazi(app.Sektor.GirisBasligi, sar: true), liste), "Giriş",
             () => app.Kimlik.Kullanici = app.Kimlik.KullaniciSatiri(Cevir.Tam(((SecimOgesi)liste.SelectedItem).Deger)));
+    }
+
+    // A new user with a role from the schema's roller; the first administrator's form asks for the office's name instead.
+    internal static bool KullaniciFormu(Window? sahip, Uygulama app, string? rol)
+    {
+        var ad = Ui.Metin("Ad soyad", zorunlu: true);
+        var eposta = Ui.Metin("E-posta");
+        var sifre = new PasswordBox();
+        var sifreAlani = new StackPanel();
+        Ui.Etiketle(sifreAlani, "Şifre", sifre);
+        var rolSec = Ui.Secim("Rol", app.Sema.Roller.Keys.Select(r => new SecimOgesi(r, r)), null, "—");
+        var firma = Ui.Metin(app.Sektor.FirmaEtiketi);
+        UIElement[] alanlar = rol == null ? [ad, eposta, sifreAlani, rolSec]
+            : [Ui.Ipucu("Yeni veritabanı: önce büronun yöneticisini oluşturun."), ad, eposta, sifreAlani, firma, Ui.Ipucu(app.Sektor.FirmaOrnegi)];
+        return Pencere.Diyalog(sahip, rol == null ? "Yeni kullanıcı" : "İlk yönetici", Ui.Dikey(10, alanlar), "Oluştur", () =>
+        {
+            var r = rol ?? rolSec.SeciliDeger;
+            if (ad.Deger.Trim().Length == 0 || r == null) throw new Hata(r == null ? "Rol seçilmelidir." : "Ad soyad girilmelidir.");
+            app.KullaniciOlustur(ad.Deger.Trim(), eposta.Deger.Trim(), sifre.Password, r);
+            if (rol != null && firma.Deger.Trim() is { Length: > 0 } f) app.AyarYaz("firma_adi", f);
+        });
     }
 }

@@ -3,6 +3,7 @@ using CY.Belge;
 using CY.Veri;
 using MigraDocCore.DocumentObjectModel;
 using MigraDocCore.DocumentObjectModel.Tables;
+using PdfSharpCore.Drawing;
 
 namespace CY.Arayuz;
 
@@ -17,14 +18,23 @@ public static class BelgeServisi
         var n = basliklar.Length;
         b.Bloklar.Add((e, g) =>
         {
-            // Each column's natural width follows its longest text (about 5 pt a character at 8.5 pt).
-            // Columns that fit their even share keep it, so numbers and dates do not wrap; the
-            // long text columns share what is left.
-            var dogal = Enumerable.Range(0, n).Select(i => liste.Append(toplam ?? []).Append(basliklar)
-                .Where(s => s.Count == n).Max(s => s[i].Replace("**", "").Length) * 5.0 + 8).ToArray();
-            var kisa = dogal.Where(d => d <= g / n).Sum();
-            var uzun = dogal.Sum() - kisa;
-            var t = BelgeIcerigi.Tablo(e, [.. dogal.Select(d => uzun == 0 ? d * g / kisa : d <= g / n ? d : d * (g - kisa) / uzun)]);
+            // A column spans from its longest word to its longest text, measured in the 8.5 pt bold face
+            // (wider than the plain one) plus the cell padding; an amount and its "₺" count as one word.
+            // When the longest texts do not fit, every column keeps its longest word, so numbers, dates and
+            // record numbers never wrap, and the text columns share the rest.
+            var olcu = XGraphics.CreateMeasureContext(new XSize(g, g), XGraphicsUnit.Point, XPageDirection.Downwards);
+            var yazi = new XFont(YaziTipi.Aile, 8.5, XFontStyle.Bold);
+            double En(IEnumerable<string> parcalar) => parcalar.Max(p => olcu.MeasureString(p, yazi).Width) + 8;
+            var hucreler = liste.Append(toplam ?? []).Append(basliklar).Where(s => s.Count == n).Select(s => s.Select(h => h.Replace("**", "")).ToList()).ToList();
+            var uzun = Enumerable.Range(0, n).Select(i => En(hucreler.Select(s => s[i]))).ToArray();
+            var kisa = Enumerable.Range(0, n).Select(i => En(hucreler.SelectMany(s => s[i].Replace(" ₺", "\u00a0₺").Split(' ')))).ToArray();
+            var (su, sk) = (uzun.Sum(), kisa.Sum());
+            // MigraDoc keeps a paragraph with a next paragraph only, so a section heading (Bolum) right before
+            // the table moves into it as a heading row: heading rows stay with the first row and repeat on the next page.
+            var bolum = e.Count > 0 && e.LastObject is Paragraph { Format.KeepWithNext: true } p ? p : null;
+            if (bolum != null) e.RemoveObjectAt(e.Count - 1);
+            var t = BelgeIcerigi.Tablo(e, [.. Enumerable.Range(0, n).Select(i => su <= g ? uzun[i] * g / su : sk >= g ? kisa[i] * g / sk
+                : kisa[i] + (uzun[i] - kisa[i]) * (g - sk) / (su - sk))]);
             t.Borders.Bottom.Width = 0.5;
             t.Borders.Bottom.Color = BelgeIcerigi.Cizgi;
             void Satir(IReadOnlyList<string> hucreler, Action<Row>? bicim = null)
@@ -39,6 +49,7 @@ public static class BelgeServisi
                 // A short row (a "no records" message) spans the remaining columns.
                 if (hucreler.Count > 0 && hucreler.Count < n) r.Cells[hucreler.Count - 1].MergeRight = n - hucreler.Count;
             }
+            if (bolum != null) Satir([], r => { r.HeadingFormat = true; r.Cells[0].MergeRight = n - 1; r.Cells[0].Elements.Add(bolum.Clone()); });
             Satir(basliklar, r => { r.HeadingFormat = true; r.Format.Font.Bold = true; r.Shading.Color = BelgeIcerigi.Zemin; });
             liste.ForEach(s => Satir(s));
             if (toplam != null) Satir(toplam, r => r.Borders.Top.Width = 0.75);
@@ -48,8 +59,7 @@ public static class BelgeServisi
     internal static string Uret(Uygulama app, string varlik, long id, string kod)
     {
         var kayit = app.Bul(varlik, id) ?? throw new Hata("Kayıt bulunamadı: " + varlik + " #" + id);
-        // Documents are registered by code only, so the code spelled as words is the title.
-        var baslik = char.ToUpper(kod[0], Tr.Kultur) + kod[1..].Replace('-', ' ');
+        var baslik = app.Sema.Baslik(kod);
         var ad = app.GorunumAdi(varlik, kayit);
         var b = Yazici(app, baslik, ad, null, Saat.Bugun);
         app.Davranis.Belgeler[kod](b, kayit, app);

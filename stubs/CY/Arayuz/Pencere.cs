@@ -42,6 +42,8 @@ internal sealed partial class Pencere : Window, IPencere
         Grup("Diğer");
         Ekle("Örnek verileri yükle", DemoYukle);
         Ekle("Senaryolar", Senaryolar);
+        Ekle("Testler", Testler);
+        if (app.Kimlik.Yonetici) { Ekle("Kullanıcılar", Kullanicilar); Ekle("Ayarlar", Ayarlar); }
 
         var kok = new DockPanel();
         var alt = new Border { Child = durum, BorderBrush = Brushes.Gainsboro, BorderThickness = new Thickness(0, 1, 0, 0) };
@@ -88,8 +90,8 @@ internal sealed partial class Pencere : Window, IPencere
     static IEnumerable<(string Ad, object? Deger)> Ozellikler(object? o) =>
         o == null ? [] : o.GetType().GetProperties().Select(p => (p.Name, p.GetValue(o)));
 
-    // Pages and reports are registered by code only, so the code spelled as words is the title.
-    static string Ad(string kod) => char.ToUpper(kod[0], Tr.Kultur) + kod[1..].Replace('-', ' ');
+    // Pages and reports are registered by code only; the schema gives their titles.
+    string Ad(string kod) => app.Sema.Baslik(kod);
 
     void Pano() => Goster(() => new SayfaIcerigi(Ui.Dikey(12, [.. app.Davranis.Panolar.OrderBy(p => p.Sira).Select(p => Eleman(p.Uret(app)))]), "Ana sayfa"), "");
 
@@ -125,6 +127,38 @@ internal sealed partial class Pencere : Window, IPencere
         else if (s.Parametreler is long id) Ac(hedef, id);
         else Liste(hedef, s.Parametreler);
     }))]), "Senaryolar"), "");
+
+    // The sector's own tests run on temporary databases (see Uygulama.TestleriCalistir); once, not on each redraw.
+    void Testler()
+    {
+        var sonuclar = app.TestleriCalistir();
+        Goster(() => new SayfaIcerigi(Ui.Tablo([new TabloSutunu("Test", sar: true), new TabloSutunu("Sonuç", sar: true)],
+            sonuclar.Select(s => new object?[] { s.Ad, s.Hata ?? "geçti" })), "Testler"), "");
+    }
+
+    void Kullanicilar() => Goster(() =>
+    {
+        var icerik = new SayfaIcerigi(Ui.Tablo(["Ad soyad", "E-posta", "Rol"], app.Kullanicilar(true).Keys.Select(id => app.Kimlik.KullaniciSatiri(id)!)
+            .Select(u => new object?[] { u.Metin("ad_soyad"), u.Metin("eposta"), u.Metin("rol") })), "Kullanıcılar");
+        icerik.Aksiyonlar.Add(Ui.Buton("Yeni kullanıcı", "ana", null, () => { if (Baslat.KullaniciFormu(this, app, null)) Yenile(); }));
+        return icerik;
+    }, "");
+
+    // Each stored setting as key and value, and one new key; the keys the program reads are listed in the README.
+    void Ayarlar() => Goster(() =>
+    {
+        var ayarlar = app.Db.Satirlar("SELECT anahtar, deger FROM ayar ORDER BY anahtar").Select(s => (Anahtar: s.Metin("anahtar"), Girdi: Ui.Metin(s.Metin("anahtar"), s.Metin("deger")))).ToList();
+        var (yeni, deger) = (Ui.Metin("Yeni ayar (anahtar)"), Ui.Metin("Değeri"));
+        var icerik = new SayfaIcerigi(Ui.Form([.. ayarlar.Select(a => ((UIElement)a.Girdi, 6)), (yeni, 6), (deger, 6)]), "Ayarlar");
+        icerik.Aksiyonlar.Add(Ui.Buton("Kaydet", "ana", null, () =>
+        {
+            foreach (var (anahtar, girdi) in ayarlar) app.AyarYaz(anahtar, girdi.Deger);
+            if (yeni.Deger.Trim() is { Length: > 0 } a) app.AyarYaz(a, deger.Deger);
+            app.Bildir("basari", "Ayarlar kaydedildi.");
+            Yenile();
+        }));
+        return icerik;
+    }, "");
 
     public bool Sor(string soru, string baslik, string evet, string hayir) =>
         MessageBox.Show(this, soru + "\n\n[Evet] " + evet + "    [Hayır] " + hayir, baslik, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;

@@ -26,6 +26,7 @@ public class BelgeIcerigi
         var p = Yazi(e, baslik, 11, true);
         p.Format.SpaceBefore = 10;
         p.Format.SpaceAfter = 4;
+        // Also marks the heading that BelgeServisi.TabloYaz takes into the table after it.
         p.Format.KeepWithNext = true;
         p.Format.Borders.Bottom.Width = 0.5;
         p.Format.Borders.Bottom.Color = Cizgi;

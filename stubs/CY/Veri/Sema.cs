@@ -43,14 +43,19 @@ internal sealed class Tablo
     public string Ad = "", Etiket = "", Gorunum = "";
     public string? NumaraAlani, NumaraOnek, KalemTablo, KalemBag;
     public OrderedDictionary<string, Alan> Alanlar = new();
+    // The documents printed from this table's records (code → title).
+    public Dictionary<string, string> Belgeler = [];
 }
 
 internal sealed class Sema
 {
     public OrderedDictionary<string, Tablo> Tablolar = new();
     public Dictionary<string, (HashSet<string> Oku, HashSet<string> Yaz)> Roller = [];
+    // Titles of the documents, pages and reports, which the sector registers by code only.
+    public Dictionary<string, string> Basliklar = [];
 
     public Tablo Tablo(string ad) => Tablolar.TryGetValue(ad, out var t) ? t : throw new Hata("Bilinmeyen tablo: " + ad);
+    public string Baslik(string kod) => Basliklar.GetValueOrDefault(kod, kod);
 
     public static Sema Oku(string yol)
     {
@@ -58,7 +63,8 @@ internal sealed class Sema
         var sema = new Sema();
         foreach (var t in belge.RootElement.GetProperty("tablolar").EnumerateObject())
         {
-            var tablo = new Tablo { Ad = t.Name, Etiket = Metin(t.Value, "etiket") ?? t.Name, Gorunum = Metin(t.Value, "gorunum") ?? "" };
+            var tablo = new Tablo { Ad = t.Name, Etiket = Metin(t.Value, "etiket") ?? t.Name, Gorunum = Metin(t.Value, "gorunum") ?? "",
+                Belgeler = Sozluk(t.Value, "belgeler") ?? [] };
             if (t.Value.TryGetProperty("numara", out var n)) { tablo.NumaraAlani = Metin(n, "alan"); tablo.NumaraOnek = Metin(n, "onek") ?? ""; }
             if (t.Value.TryGetProperty("kalemler", out var k)) { tablo.KalemTablo = Metin(k, "tablo"); tablo.KalemBag = Metin(k, "bag"); }
             foreach (var a in t.Value.GetProperty("alanlar").EnumerateObject())
@@ -73,7 +79,9 @@ internal sealed class Sema
                     Renkler = Sozluk(a.Value, "renkler"),
                 };
             sema.Tablolar[t.Name] = tablo;
+            foreach (var (kod, baslik) in tablo.Belgeler) sema.Basliklar[kod] = baslik;
         }
+        foreach (var (kod, baslik) in new[] { "sayfalar", "raporlar" }.SelectMany(a => Sozluk(belge.RootElement, a) ?? [])) sema.Basliklar[kod] = baslik;
         if (belge.RootElement.TryGetProperty("roller", out var roller))
             foreach (var r in roller.EnumerateObject())
                 sema.Roller[r.Name] = (Liste(r.Value, "oku"), Liste(r.Value, "yaz"));

@@ -158,6 +158,14 @@ public class Uygulama
             }
             foreach (var (a, v) in kayit) k[a] = v;
             foreach (var f in Davranis.KaydetOnceler.GetValueOrDefault(varlik, [])) k = f(k, eski, this, kalemler);
+            // After the hooks: every required field of a new record (those passed on an update) and the unique values.
+            var hatalar = new Dictionary<string, string>();
+            foreach (var a in t.Alanlar.Values)
+                if (a.Zorunlu && (eski == null || kayit.ContainsKey(a.Ad)) && string.IsNullOrWhiteSpace(k.Metin(a.Ad)))
+                    hatalar[a.Ad] = a.Etiket + " boş bırakılamaz.";
+                else if (a.Benzersiz && !k.Bos(a.Ad) && Db.DegerTam($"SELECT COUNT(*) FROM `{varlik}` WHERE `{a.Ad}` = ? AND id <> ?", k[a.Ad], eski?.Id ?? 0) > 0)
+                    hatalar[a.Ad] = a.Etiket + " \"" + k.Metin(a.Ad) + "\" başka bir kayıtta kullanılıyor.";
+            if (hatalar.Count > 0) throw new DogrulamaHatasi(hatalar);
 
             var yazilacak = new Kayit();
             foreach (var (a, v) in k)
@@ -299,5 +307,25 @@ public class Uygulama
     public void Dogrula(bool kosul, string mesaj)
     {
         if (!kosul) throw new Hata(mesaj);
+    }
+
+    /// <summary>Runs each sector test on a new temporary database holding the sample data; a null message is a pass.</summary>
+    internal List<(string Ad, string? Hata)> TestleriCalistir()
+    {
+        var sonuclar = new List<(string, string?)>();
+        foreach (var ad in Davranis.Testler.Keys)
+            try
+            {
+                var t = Ac(Path.Combine(Path.GetTempPath(), "test-" + Guid.NewGuid().ToString("N") + ".db"), Sektor);
+                // The sample data takes the first administrator as the office's owner, as on a new database.
+                t.Kimlik.Kullanici = t.Kimlik.KullaniciSatiri(t.KullaniciOlustur("Test Yönetici", "", "", "yonetici"));
+                foreach (var demo in t.Davranis.Demolar) demo(t);
+                t.Davranis.Testler[ad](t);
+                sonuclar.Add((ad, null));
+            }
+            catch (Exception e) { sonuclar.Add((ad, e.Message)); }
+        // Ac made each test database the active one; the office's goes back.
+        Etkin = this;
+        return sonuclar;
     }
 }
