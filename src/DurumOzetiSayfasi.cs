@@ -209,11 +209,10 @@ public static class DurumOzetiSayfasi
         app.Db.Islem(() =>
         {
             app.Db.Guncelle("muvekkil", new Kayit { ["son_bilgilendirme"] = Tr.Simdi(), ["son_bilgilendirme_metni"] = temiz }, muvekkilId);
-            // The same DurumVerisi query the page used selects the hearings to flag. It runs
-            // without the DosyaGorebilir filter, so files the current user cannot see still have
-            // their next hearing marked as notified.
+            // The same DurumVerisi query and DosyaGorebilir filter the page used select the
+            // hearings to flag, so a file the approved text never mentioned is not marked.
             foreach (var satir in Hkp.DurumVerisi(app, muvekkilId, tekDosya))
-                if (satir.Sonraki != null)
+                if (satir.Sonraki != null && Hkp.DosyaGorebilir(app, satir.Dosya))
                     app.Db.Guncelle("durusma", new Kayit { ["muvekkil_bilgilendirildi"] = 1 }, satir.Sonraki.Id);
             app.KayitEkle("Bilgilendirme onayladı", "muvekkil", muvekkilId, Tr.Kisalt(temiz, 1500));
         });

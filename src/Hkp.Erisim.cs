@@ -41,7 +41,7 @@ public static partial class Hkp
         app.Listele("vekaletname", new Kosul { ["muvekkil_id"] = muvekkilId, ["durum"] = "gecerli" })
             .Any(v => v.Bos("sure_bitis") || Kars(v.Metin("sure_bitis"), Tr.Bugun()) >= 0);
 
-    // Erişim süzgeci yok: sayfa DosyaGorebilir ile süzer, MetniOnayla bilerek süzmez.
+    // Erişim süzgeci yok: sayfa da MetniOnayla da DosyaGorebilir ile süzer.
     public static List<DurumSatiri> DurumVerisi(Uygulama app, long muvekkilId, long? tekDosya)
     {
         var dosyalar = tekDosya is { } tek

@@ -475,13 +475,12 @@ namespace HukukPusula
             long muvekkil = 0;
             return Yerel(yenile =>
             {
-                var kosul = new Kosul();
+                // The same access filter as the other reports applies, then the chosen creditor.
+                var kosul = Hkp.ErisimKosulu(app, "dosya_id");
                 if (muvekkil != 0)
                 {
                     kosul["muvekkil_id"] = muvekkil;
                 }
-                // No access filter is applied here, unlike the other reports; rows are only
-                // narrowed by the chosen creditor.
                 var takipler = app.Listele("icra_takip", kosul, "muvekkil_id ASC, portfoy_kodu ASC", 5000);
 
                 var gruplar = new OrderedDictionary<string, (long Muvekkil, string Ad, int

@@ -170,6 +170,7 @@ namespace HukukPusula
             d.KaydetSonra("icra_takip", (k, eski, app, kalemler) => Hkp.IcraKaydetSonra(app, k, eski));
             d.SilOnce("icra_takip", (t, app) => Hkp.IcraSilOnce(app, t));
             d.DetayEk("icra_takip", (k, app) => HkpArayuz.IcraOzeti(k, app));
+            d.ListeKosul("icra_takip", app => Hkp.ErisimKosulu(app, "dosya_id"));
 
             // --- Ücret sözleşmesi ---
             d.SatirRengi("ucret_sozlesmesi", (k, app) =>

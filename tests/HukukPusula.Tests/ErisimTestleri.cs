@@ -28,6 +28,7 @@ public class ErisimTestleri
         var muv = Muvekkil(app);
         long ozel = Dosya(app, muv, av.Id, 1, "Sağlık verisi"), olagan = Dosya(app, muv, av.Id, 0, "Kira alacağı");
         long ozelDurusma = Durusma(app, ozel, 10), olaganDurusma = Durusma(app, olagan, 11);
+        long ozelTakip = Kaydet(app, "icra_takip", new Kayit { ["muvekkil_id"] = muv, ["dosya_id"] = ozel, ["borclu_ozet"] = "Borçlu", ["takip_turu"] = "ilamsiz_ornek7", ["takip_tarihi"] = "2026-01-01" });
         Hkp.Olarak(app, Ortak.Kullanici(app, "stajyer"), () =>
         {
             var dosyalar = app.Listele("dosya", Hkp.ErisimKosulu(app, "id")).Select(k => k.Id).ToList();
@@ -41,6 +42,8 @@ public class ErisimTestleri
             Assert.Throws<Hata>(() => Hkp.BagliKayitDenetle(app, app.Bul("durusma", ozelDurusma)!));
             // Platformun ekran listesi de sektörün ListeKosul süzgecini uygular.
             Assert.DoesNotContain(ozel, app.EkranListesi("dosya", new Kosul()).Select(k => k.Id));
+            // The enforcement portfolio's rows open this list.
+            Assert.DoesNotContain(ozelTakip, app.EkranListesi("icra_takip", new Kosul()).Select(k => k.Id));
         });
         Assert.True(Hkp.DosyaGorebilir(app, app.Bul("dosya", ozel)));   // yönetici oturumu geri geldi
     }
@@ -52,7 +55,7 @@ public class ErisimTestleri
         var av = Ortak.Kullanici(app, "avukat");
         var muv = Muvekkil(app);
         var dosya = Dosya(app, muv, av.Id, 0, "Kira alacağı");
-        Dosya(app, muv, av.Id, 1, "Sağlık verisi");
+        var ozelDurusma = Durusma(app, Dosya(app, muv, av.Id, 1, "Sağlık verisi"), 14);
         var durusma = Durusma(app, dosya, 12);
         // The last past hearing with a decision is reported; a later one without a decision is not.
         app.Kaydet("durusma", new Kayit { ["ara_karar"] = "Bilirkişi incelemesine karar verildi." }, Durusma(app, dosya, -20));
@@ -70,9 +73,12 @@ public class ErisimTestleri
         Assert.Contains("Son ara karar (" + Tr.TarihBicim(Tr.TarihEkle(Tr.Bugun(), -20)) + "): Bilirkişi incelemesine karar verildi.", taslak);
         Assert.DoesNotContain("Aşama:", taslak);   // the file has no stage
 
-        Assert.True(DurumOzetiSayfasi.MetniOnayla(app, muv, null, taslak.Replace("\n", "\r\n")));
+        // A trainee approves: only the hearings of the files the trainee sees are flagged.
+        Hkp.Olarak(app, Ortak.Kullanici(app, "stajyer"), () =>
+            Assert.True(DurumOzetiSayfasi.MetniOnayla(app, muv, null, taslak.Replace("\n", "\r\n"))));
         Assert.Equal(taslak, app.Bul("muvekkil", muv)!.Metin("son_bilgilendirme_metni"));
         Assert.Equal(1, app.Bul("durusma", durusma)!.Tam("muvekkil_bilgilendirildi"));
+        Assert.Equal(0, app.Bul("durusma", ozelDurusma)!.Tam("muvekkil_bilgilendirildi"));
         Assert.Equal(1, app.Db.DegerTam("SELECT COUNT(*) FROM islem_gunlugu WHERE islem = ? AND kayit_id = ?", "Bilgilendirme onayladı", muv));
     }
 
