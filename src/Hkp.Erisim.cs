@@ -2,7 +2,7 @@ using CY.Veri;
 
 namespace HukukPusula;
 
-// Erişim kuralları, vekâletname ve müvekkil durum özeti (issue 6).
+// Erişim kuralları, vekâletname ve müvekkil durum özeti.
 public static partial class Hkp
 {
     // Yalnızca özel nitelikli dosyalar kısıtlıdır; oturumsuz (sistem) bağlam ve yönetici her şeyi görür.

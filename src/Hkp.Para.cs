@@ -2,7 +2,7 @@ using CY.Veri;
 
 namespace HukukPusula;
 
-// Issue 5: money (collections with VAT and withholding, fee agreements, time billing, advance wallet).
+// Money (collections with VAT and withholding, fee agreements, time billing, advance wallet).
 public static partial class Hkp
 {
     // Fields of a billed time entry that may no longer change (the amount is already on an invoice).

@@ -8,8 +8,8 @@ namespace HukukPusula.Tests;
 // Gezgin.Yazdir prints for Uygulama.Etkin, which any other class's new app replaces; so these run alone.
 [CollectionDefinition(nameof(BelgeTestleri), DisableParallelization = true)]
 [Collection(nameof(BelgeTestleri))]
-// Issue 7: the nine registered documents print headless to PDF; tables export as CSV.
-// Issue 14: each prints from the table the schema names for it, under the schema's Turkish title.
+// The nine registered documents print headless to PDF; tables export as CSV.
+// Each prints from the table the schema names for it, under the schema's Turkish title.
 public class BelgeTestleri
 {
     static string P(object? x) => Tr.ParaBicim(x);

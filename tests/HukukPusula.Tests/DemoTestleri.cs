@@ -4,7 +4,7 @@ using Xunit;
 
 namespace HukukPusula.Tests;
 
-/// <summary>Issue 8: the sample office loads into a new database and the screen scenarios find their data.</summary>
+/// <summary>The sample office loads into a new database and the screen scenarios find their data.</summary>
 public class DemoTestleri
 {
     [Fact]

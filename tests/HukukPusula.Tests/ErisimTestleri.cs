@@ -6,7 +6,7 @@ using Xunit;
 
 namespace HukukPusula.Tests;
 
-// Issue 6: erişim kuralı, durum özetinin onayı ve e-postası.
+// Erişim kuralı, durum özetinin onayı ve e-postası.
 public class ErisimTestleri
 {
     static long Kaydet(Uygulama app, string tablo, Kayit k) => app.Kaydet(tablo, k, null, null, KaydetSecenek.SessizSecenek);

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace HukukPusula.Tests;
 
-// Issue 4: toplu icra sayfasının işlemleri ve kapak hesabından işlemiş faiz yazımı.
+// Toplu icra sayfasının işlemleri ve kapak hesabından işlemiş faiz yazımı.
 public class IcraTestleri
 {
     static long Muvekkil(Uygulama app, string ad = "Ege Finans A.Ş.") =>

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace HukukPusula.Tests;
 
-// Issue 5: zaman raporundaki "Faturalandı işaretle" işlemi.
+// Zaman raporundaki "Faturalandı işaretle" işlemi.
 public class ParaTestleri
 {
     [Fact]
