@@ -4,8 +4,6 @@ using CY.Veri;
 using CY.Arayuz;
 using static CY.Arayuz.Ileti;
 using static CY.Arayuz.Ui;
-using static CY.Arayuz.ArayuzYardimcisi;
-using static CY.Veri.Sorgu;
 
 namespace HukukPusula;
 
@@ -117,12 +115,12 @@ public static class KapakHesabiSayfasi
       if (a.Oneri > 0 && app.Kimlik.Izin("tahsilat", "yaz"))
       {
         // File and client may be null; the new record is then opened without them.
-        var dosyaId = takip.TamVeyaNull("dosya_id"); var muId = takip.TamVeyaNull("muvekkil_id");
+        var dosyaId = takip.TamVeyaNull("dosya_id"); var muvekkilId = takip.TamVeyaNull("muvekkil_id");
         aktarimKart.Children.Add(HkpArayuz.Dugmeler(Buton("Müvekkile aktarım kaydı oluştur", "ikincil", "gonder", () =>
         {
           // The page is refreshed only when a record was actually created; a cancelled form
           // returns null.
-          if (Gezgin.YeniKayit("tahsilat", new { tur = "muvekkile_aktarim", icra_takip_id = takipId, dosya_id = dosyaId, muvekkil_id = muId, brut_tutar = a.Oneri, odeme_sekli = "havale_eft" }) != null) b.Yenile();
+          if (Gezgin.YeniKayit("tahsilat", new { tur = "muvekkile_aktarim", icra_takip_id = takipId, dosya_id = dosyaId, muvekkil_id = muvekkilId, brut_tutar = a.Oneri, odeme_sekli = "havale_eft" }) != null) b.Yenile();
         })));
       }
       liste.Children.Add(Kart(aktarimKart, "Müvekkile aktarım"));
@@ -234,26 +232,26 @@ public static class KapakHesabiSayfasi
     var liste = new List<UIElement>();
     // This helper wraps each section with a level-3 heading, mirroring Bolum in DokumYaz. Keep the
     // two lists in step when adding a section.
-    void Ui(string baslik, UIElement icerik) => liste.Add(Dikey(8, Baslik(baslik, 3), icerik));
+    void BolumEkle(string baslik, UIElement icerik) => liste.Add(Dikey(8, Baslik(baslik, 3), icerik));
     var kalemler = app.Kalemler("icra_takip", t.Id);
-    Ui("Takip talebindeki alacak kalemleri", Tablo(
+    BolumEkle("Takip talebindeki alacak kalemleri", Tablo(
       new[] { new TabloSutunu("Kalem", false, "1.3*"), new TabloSutunu("Açıklama", false, "2*"), new TabloSutunu("Faiz başlangıcı"), new TabloSutunu("Faiz işler"), new TabloSutunu("Tutar", true) },
       kalemler.Select(k => new object[] { Hkp.Etiket(Hkp.KalemTurleri, k.Metin("kalem_turu")), k.Metin("aciklama"), Tr.TarihBicim(k["faiz_baslangic"]), k.Tam("faiz_isleyecek_mi") == 1 ? "Evet" : "Hayır", P(k.Ondalik("tutar")) }).ToList(),
       new object[] { "Takip tutarı", null!, null!, null!, P(r.TakipTutari) }, null, "Alacak kalemi yok."));
     if (r.Oncesi.Count > 0)
-      Ui("Takip öncesi faiz (öneri)", Tablo(
+      BolumEkle("Takip öncesi faiz (öneri)", Tablo(
         new[] { new TabloSutunu("Kalem", false, "2*"), new TabloSutunu("Dönem", false, "1.6*"), new TabloSutunu("Anapara", true), new TabloSutunu("Faiz", true) },
         r.Oncesi.Select(o => new object[] { o.Aciklama, Tr.TarihBicim(o.Bas) + " – " + Tr.TarihBicim(r.TakipTarihi), P(o.Tutar), P(o.Faiz) }).ToList(),
         new object[] { "Toplam (takip talebindeki işlemiş faiz: " + P(r.IslemisFaiz) + ")", null!, null!, P(r.OncesiToplam) }));
-    Ui("Takip sonrası faiz (" + Hkp.Etiket(Hkp.FaizTurleri, r.FaizTuru) + ")", Tablo(
+    BolumEkle("Takip sonrası faiz (" + Hkp.Etiket(Hkp.FaizTurleri, r.FaizTuru) + ")", Tablo(
       new[] { new TabloSutunu("Dönem", false, "2*"), new TabloSutunu("Gün", true), new TabloSutunu("İşleyen anapara", true), new TabloSutunu("Yıllık oran", true), new TabloSutunu("Faiz", true) },
       r.Segmentler.Select(s => new object[] { Tr.TarihBicim(s.Bas) + " – " + Tr.TarihBicim(s.Bit), s.Gun.ToString(Inv), P(s.Anapara), "%" + Tr.SayiKisa(s.Oran, 2), P(s.Faiz) }).ToList(),
       new object[] { "Takip sonrası faiz", null!, null!, null!, P(r.TakipSonrasiFaiz) }, null, "Faiz işleyen dönem yok."));
-    if (r.Mahsuplar.Count > 0) Ui("Kısmi tahsilatların mahsubu (TBK 100)", Tablo(
+    if (r.Mahsuplar.Count > 0) BolumEkle("Kısmi tahsilatların mahsubu (TBK 100)", Tablo(
       new[] { new TabloSutunu("Tarih"), new TabloSutunu("Tahsilat", true), new TabloSutunu("Mahsup", false, "4*", 0, true) },
       r.Mahsuplar.Select(m => new object[] { Tr.TarihBicim(m.Tarih), P(m.Tutar), m.Fazla > 0 ? HkpArayuz.IkiSatir(MahsupMetni(m), null, false, HkpArayuz.Eksi("Fazla: " + P(m.Fazla))) : Yazi(MahsupMetni(m), false, 12.5, false, true) }).ToList()));
     var ozet = OzetSatirlari(r);
-    Ui("Kapak hesabı — " + Tr.TarihBicim(r.HesapTarihi) + " itibarıyla", Tablo(
+    BolumEkle("Kapak hesabı — " + Tr.TarihBicim(r.HesapTarihi) + " itibarıyla", Tablo(
       new[] { new TabloSutunu("Kalem", false, "3*"), new TabloSutunu("Borç", true), new TabloSutunu("Tahsil edilen", true), new TabloSutunu("Kalan", true) },
       ozet.Select(o => new object[] { o.Taraf, P(o.Karsilik), P(o.Odenen), P(o.Kalan) }).ToList(),
       new object[] { "Toplam", P(ozet.Sum(o => o.Karsilik)), P(ozet.Sum(o => o.Odenen)), P(ozet.Sum(o => o.Kalan)) }));
@@ -271,11 +269,11 @@ public static class KapakHesabiSayfasi
   {
     var kalemler = app.Kalemler("icra_takip", t.Id);
     b.Bolum("Takip talebindeki alacak kalemleri");
-    var kalemRows = kalemler.Select(k => new[] { Hkp.Etiket(Hkp.KalemTurleri, k.Metin("kalem_turu")), k.Metin("aciklama"), Tr.TarihBicim(k["faiz_baslangic"]), k.Tam("faiz_isleyecek_mi") == 1 ? "Evet" : "Hayır", P(k.Ondalik("tutar")) }).ToList();
+    var kalemSatirlari = kalemler.Select(k => new[] { Hkp.Etiket(Hkp.KalemTurleri, k.Metin("kalem_turu")), k.Metin("aciklama"), Tr.TarihBicim(k["faiz_baslangic"]), k.Tam("faiz_isleyecek_mi") == 1 ? "Evet" : "Hayır", P(k.Ondalik("tutar")) }).ToList();
     // The PDF table has no empty-text option, so a placeholder row stands in for the screen's
     // "Alacak kalemi yok." message.
-    if (kalemRows.Count == 0) kalemRows.Add(new[] { "Alacak kalemi yok.", "", "", "", "" });
-    BelgeServisi.TabloYaz(b, new[] { "Kalem", "Açıklama", "Faiz başlangıcı", "Faiz işler", "Tutar" }, kalemRows,
+    if (kalemSatirlari.Count == 0) kalemSatirlari.Add(new[] { "Alacak kalemi yok.", "", "", "", "" });
+    BelgeServisi.TabloYaz(b, new[] { "Kalem", "Açıklama", "Faiz başlangıcı", "Faiz işler", "Tutar" }, kalemSatirlari,
       new[] { 4 }, new[] { "**Takip tutarı**", "", "", "", "**" + P(r.TakipTutari) + "**" });
     if (r.Oncesi.Count > 0)
     {
@@ -284,10 +282,10 @@ public static class KapakHesabiSayfasi
         new[] { "**Toplam (takip talebindeki işlemiş faiz: " + P(r.IslemisFaiz) + ")**", "", "", "**" + P(r.OncesiToplam) + "**" });
     }
     b.Bolum("Takip sonrası faiz (" + Hkp.Etiket(Hkp.FaizTurleri, r.FaizTuru) + ")");
-    var facRows = r.Segmentler.Select(s => new[] { Tr.TarihBicim(s.Bas) + " – " + Tr.TarihBicim(s.Bit), s.Gun.ToString(Inv), P(s.Anapara), "%" + Tr.SayiKisa(s.Oran, 2), P(s.Faiz) }).ToList();
+    var faizSatirlari = r.Segmentler.Select(s => new[] { Tr.TarihBicim(s.Bas) + " – " + Tr.TarihBicim(s.Bit), s.Gun.ToString(Inv), P(s.Anapara), "%" + Tr.SayiKisa(s.Oran, 2), P(s.Faiz) }).ToList();
     // This placeholder row does the same for the empty-period message of the interest table.
-    if (facRows.Count == 0) facRows.Add(new[] { "Faiz işleyen dönem yok.", "", "", "", "" });
-    BelgeServisi.TabloYaz(b, new[] { "Dönem", "Gün", "İşleyen anapara", "Yıllık oran", "Faiz" }, facRows, new[] { 1, 2, 3, 4 }, new[] { "**Takip sonrası faiz**", "", "", "", "**" + P(r.TakipSonrasiFaiz) + "**" });
+    if (faizSatirlari.Count == 0) faizSatirlari.Add(new[] { "Faiz işleyen dönem yok.", "", "", "", "" });
+    BelgeServisi.TabloYaz(b, new[] { "Dönem", "Gün", "İşleyen anapara", "Yıllık oran", "Faiz" }, faizSatirlari, new[] { 1, 2, 3, 4 }, new[] { "**Takip sonrası faiz**", "", "", "", "**" + P(r.TakipSonrasiFaiz) + "**" });
     if (r.Mahsuplar.Count > 0)
     {
       b.Bolum("Kısmi tahsilatların mahsubu (TBK 100)");

@@ -52,8 +52,3 @@ public static class Ileti
     public static void Baglanti(string url) => Gezgin.Pencere?.Baglanti(url);
     public static string? DosyaSec(string filtre) => Gezgin.Pencere?.DosyaSec(filtre);
 }
-
-// Only the target of a `using static`, so it stays empty.
-public static class ArayuzYardimcisi
-{
-}
