@@ -116,7 +116,7 @@ public static class SureHesaplayiciSayfasi
             "Hesap kuralları: başlangıç günü sayılmaz (HMK 92/1); hafta ve ay sürelerinde başlangıç gününe karşılık gelen gün esas alınır, o gün ayda yoksa ayın son günü (HMK 92/2); son gün hafta sonu ya da resmî tatilse sonraki iş günü (HMK 93); arife yarım günü süreyi kaydırmaz. Adli tatile (20 Temmuz – 31 Ağustos) rastlayan süreler bitiminden itibaren 1 hafta (CMK'da 3 gün) uzar (HMK 104). Sonuç bir yardımcı hesaptır; dört göz onayı ve evrak kontrolü avukatın sorumluluğundadır.",
             "bilgi");
         var formKutusu = Ui.Kart(Ui.Dikey(14, Ui.Form(
-            (dosyaSec, AlanGenisligi.On2), (tanimSec, AlanGenisligi.On2), (olaySec, AlanGenisligi.Uc), (basGirdi, AlanGenisligi.Uc), (miktarGirdi, AlanGenisligi.Uc), (birimSec, AlanGenisligi.Uc)), btnHesap));
+            (dosyaSec, AlanGenisligi.Tam), (tanimSec, AlanGenisligi.Tam), (olaySec, AlanGenisligi.Uc), (basGirdi, AlanGenisligi.Uc), (miktarGirdi, AlanGenisligi.Uc), (birimSec, AlanGenisligi.Uc)), btnHesap));
         var govde = Ui.Dikey(16, kurallar, formKutusu);
 
         if (basDeger.Length > 0 && (tanim != null || miktarDeger > 0))
@@ -178,7 +178,6 @@ public static class SureHesaplayiciSayfasi
                     Padding = new Thickness(14, 12, 14, 14),
                 };
                 kayitKutusu.SetResourceReference(FrameworkElement.StyleProperty, "FlatCard");
-                kayitKutusu.Padding = new Thickness(14, 12, 14, 14);
                 girdiKutusu.Children.Add(kayitKutusu);
             }
             else if (dosya == null) { girdiKutusu.Children.Add(Ui.Uyari("Süreyi kaydetmek için yukarıdan dosya seçin.", "bilgi")); }
@@ -212,8 +211,8 @@ public static class SureHesaplayiciSayfasi
             bekleyenRows, null, i => Gezgin.Ac("sure_takip", bekleyen[i].Id), "Onay bekleyen süre yok.");
         Button? btnToplu = avukatMi && bekleyenRows.Count > 0 ? Ui.Buton("Seçilenleri onayla", "basari", "onay", () =>
         {
-            var kimlik = secimler.Where(c => c.IsChecked == true).Select(c => (long)c.Tag!).ToList();
-            TopluIslemYap(app, "onayla", kimlik, false);
+            var secilenler = secimler.Where(c => c.IsChecked == true).Select(c => (long)c.Tag!).ToList();
+            TopluIslemYap(app, "onayla", secilenler, false);
             b.Yenile();
         }) : null;
         var bekleyenKart = avukatMi && bekleyenRows.Count > 0

@@ -86,7 +86,7 @@ public sealed class SecimOgesi(string deger, string etiket)
 }
 
 // A column span out of 12.
-public enum AlanGenisligi { Uc = 3, Dort = 4, Yari = 6, On2 = 12, Tam = 12 }
+public enum AlanGenisligi { Uc = 3, Dort = 4, Yari = 6, Tam = 12 }
 
 public sealed class SayfaIcerigi(UIElement icerik, string? baslik = null)
 {
