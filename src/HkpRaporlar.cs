@@ -83,7 +83,6 @@ namespace HukukPusula
                 // returns.
                 var liste = app.Listele("sure_takip", kosul, "gecerli_son_gun ASC", 2000);
 
-                const string tamlanir = "tamamlandi";
                 string bugun = Tr.Bugun();
 
                 // Sorumluya göre: dolacak, tamamlanan, kaçırılan, onay bekleyen.
@@ -99,7 +98,7 @@ namespace HukukPusula
                         ozet[sorumlu] = sayaclar = new int[4];
                     }
                     string durum = s.Metin("durum");
-                    if (durum == tamlanir)
+                    if (durum == "tamamlandi")
                     {
                         sayaclar[1]++;
                     }
@@ -159,7 +158,7 @@ namespace HukukPusula
                         new TabloSutunu("Sorumlu", false, "1.2*", 0d, false),
                         new TabloSutunu("Dört göz", false, "Auto", 0d, false)
                     },
-                    liste.Select(s => (object[])new object[]
+                    liste.Select(s => new object[]
                     {
                         IkiSatir(Tr.TarihBicim(s["gecerli_son_gun"]), null, false,
                             KalanRozet(s.MetinVeyaNull("gecerli_son_gun"), s.Metin("durum"))),
@@ -448,7 +447,7 @@ namespace HukukPusula
                         new TabloSutunu("Son işlem", false, "Auto", 0d, false),
                         new TabloSutunu("Gün", true, "Auto", 0d, false)
                     },
-                    dosyalar.Select(d => (object[])new object[]
+                    dosyalar.Select(d => new object[]
                     {
                         d.Metin("dosya_no"), app.GorunumAdi("muvekkil", d.Tam("muvekkil_id")), d.Metin("konu"),
                         (d.Metin("mahkeme_adi") + " " + d.Metin("esas_no")).Trim(), Tr.TarihBicim(d["son_islem_tarihi"]),
@@ -553,7 +552,7 @@ namespace HukukPusula
                     {
                         // Per row the same rate rule applies as for the total card.
                         decimal tahakkuk = g.Tahsil + g.Kalan;
-                        return (object[])new object[]
+                        return new object[]
                         {
                             app.GorunumAdi("muvekkil", g.Muvekkil), g.Ad.Length > 0 ? g.Ad : "—",
                             Tr.SayiBicim(g.Adet, 0), Tr.ParaBicim(g.Asil), Tr.ParaBicim(g.Takip), Tr.ParaBicim(g.Tahsil),
@@ -580,7 +579,6 @@ namespace HukukPusula
                 // Stages are listed in the order of the stage label table, and only stages that
                 // occur; a stage code missing from that table is counted but never shown.
                 var asamaSatirlari = Hkp.IcraAsamalari.Where(kv => asamalar.ContainsKey(kv.Key)).Select(kv =>
-                    (object[])
                     new object[]
                     {
                         Ui.Rozet(kv.Value, Hkp.IcraAsamaRenk.TryGetValue(kv.Key, out var k) ? k : "gri"),
@@ -613,8 +611,8 @@ namespace HukukPusula
         public static object TahsilatEsmm(Uygulama app, SayfaBaglami b)
         {
             // Default range starts on 1 January of the current year and ends today.
-            string runCekegi = Saat.Bugun.Year.ToString("0000", Inv) + "-01-01";
-            var a = new Aralik(runCekegi, Tr.Bugun());
+            string yilBasi = Saat.Bugun.Year.ToString("0000", Inv) + "-01-01";
+            var a = new Aralik(yilBasi, Tr.Bugun());
             return Yerel(yenile =>
             {
                 // The month expression is produced by the database layer, so the grouping works
@@ -625,7 +623,7 @@ namespace HukukPusula
                     " COALESCE(SUM(stopaj_tutari),0) AS stopaj, COALESCE(SUM(net_tahsil),0) AS net FROM tahsilat" +
                     " WHERE smm_gerekli = 1 AND tarih >= ? AND tarih <= ? GROUP BY ay ORDER BY ay",
                     a.Bas, a.Bit);
-                var satirlarSatir = new List<object[]>();
+                var aySatirlari = new List<object[]>();
                 var grafikVeri = new List<(string Etiket, double Deger)>();
                 long adet = 0;
                 decimal brut = 0, kdv = 0, stopaj = 0, net = 0;
@@ -634,13 +632,13 @@ namespace HukukPusula
                     // The month label is expected as year-month; a label without a dash is treated
                     // as January of that text.
                     string[] etiket = r.Metin("ay").Split('-');
-                    string gun = etiket[0];
+                    string yil = etiket[0];
                     int ayNo = etiket.Length > 1 ? (int)Cevir.Tam(etiket[1]) : 1;
                     // Chart label uses three letters of the month and the last two year digits, so
                     // 2024-03 becomes the first three letters of March and 24.
-                    grafikVeri.Add((Tr.AltMetin(Tr.AyAdi(ayNo), 0, 3) + " " + (gun.Length >= 4 ? gun[2..] : gun),
+                    grafikVeri.Add((Tr.AltMetin(Tr.AyAdi(ayNo), 0, 3) + " " + (yil.Length >= 4 ? yil[2..] : yil),
                         (double)r.Ondalik("brut")));
-                    satirlarSatir.Add(new object[] { Tr.AyAdi(ayNo) + " " + gun, Tr.SayiBicim(r["n"], 0),
+                    aySatirlari.Add(new object[] { Tr.AyAdi(ayNo) + " " + yil, Tr.SayiBicim(r["n"], 0),
                         Tr.ParaBicim(r.Ondalik("brut")), Tr.ParaBicim(r.Ondalik("kdv")), Tr.ParaBicim(r.Ondalik("stopaj")),
                         Tr.ParaBicim(r.Ondalik("net")) });
                     adet += r.Tam("n");
@@ -653,13 +651,13 @@ namespace HukukPusula
                 // an e-receipt.
                 var turSatirlari = app.Db.Satirlar(
                     "SELECT tur, COUNT(*) AS n, COALESCE(SUM(brut_tutar),0) AS t FROM tahsilat WHERE tarih >= ? AND tarih <= ?" +
-                    " GROUP BY tur ORDER BY t DESC", a.Bas, a.Bit).Select(r => (object[])
+                    " GROUP BY tur ORDER BY t DESC", a.Bas, a.Bit).Select(r =>
                     new object[] { Hkp.Etiket(Hkp.TahsilatTurleri, r.Metin("tur")), Tr.SayiBicim(r["n"], 0), Tr.ParaBicim(r.Ondalik("t")) }).ToList();
 
                 // e-SMM numarası girilmemiş serbest meslek tahsilatları.
                 var eksikListe = app.Listele("tahsilat", new Kosul { ["smm_gerekli"] = 1, ["esmm_no"] = null },
                     "tarih ASC", 200);
-                var eksikSatirlar = eksikListe.Select(t => (object[])new object[]
+                var eksikSatirlar = eksikListe.Select(t => new object[]
                     {
                         t.Metin("tahsilat_no"),
                         IkiSatir(Tr.TarihBicim(t["tarih"]), "(" + Math.Max(0, Tr.GunFarki(t["tarih"], Tr.Bugun())) + " gün)", false, null),
@@ -683,7 +681,7 @@ namespace HukukPusula
                 {
                     // The export reads single records up to 10000 rows, while the screen shows
                     // monthly sums, so the two use different queries over the same filter.
-                    var swSatirlar = app.Listele("tahsilat", new Kosul { ["smm_gerekli"] = 1, ["tarih >="] = a.Bas,
+                    var makbuzSatirlari = app.Listele("tahsilat", new Kosul { ["smm_gerekli"] = 1, ["tarih >="] = a.Bas,
                         ["tarih <="] = a.Bit }, "tarih ASC", 10000).Select(t =>
                     {
                         // A receipt without a client exports empty client fields.
@@ -702,7 +700,7 @@ namespace HukukPusula
                     DisaAktar.Tablo(app, "tahsilat-esmm-" + a.Bas + "-" + a.Bit, "Tahsilat ve e-SMM",
                         new string[] { "Tarih", "Belge no", "Müvekkil", "TCKN/VKN", "Vergi dairesi", "Tür", "Brüt", "KDV %", "KDV",
                             "Stopaj %", "Stopaj", "Net tahsil", "e-SMM no", "e-SMM tarihi" },
-                        swSatirlar);
+                        makbuzSatirlari);
                 });
 
                 var yigin = Ui.Dikey(16, TarihFiltresi(a, yenile, disaAktar));
@@ -712,7 +710,7 @@ namespace HukukPusula
                 }
                 yigin.Children.Add(Kart(Ui.Tablo(new TabloSutunu[] { new TabloSutunu("Ay", false, "2*", 0d, false),
                         "Makbuz:sag", "Brüt:sag", "KDV:sag", "Stopaj:sag", "Net tahsil:sag" },
-                        satirlarSatir, satirlarSatir.Count > 0
+                        aySatirlari, aySatirlari.Count > 0
                             ? (IEnumerable<object>)new object[] { "Toplam", Tr.SayiBicim(adet, 0), Tr.ParaBicim(brut), Tr.ParaBicim(kdv), Tr.ParaBicim(stopaj), Tr.ParaBicim(net) }
                             : null, null, "Aralıkta e-SMM gerektiren tahsilat yok.", false), "e-SMM kapsamındaki tahsilatlar"));
                 yigin.Children.Add(Kart(eksikTablo, "e-SMM kesilmemiş tahsilatlar (" + eksikSatirlar.Count + ")"));
@@ -729,9 +727,9 @@ namespace HukukPusula
 
         sealed class ZamanGrubu
         {
-            public int N;
+            public int Adet;
             public decimal Saat;
-            public decimal FSaat;
+            public decimal FaturalanabilirSaat;
             public decimal Tutar;
             public decimal AcikSaat;
             public decimal Acik;
@@ -739,13 +737,13 @@ namespace HukukPusula
             public void Ekle(Kayit z)
             {
                 decimal saat = z.Ondalik("yuvarlanmis_saat");
-                bool fb = z.Tam("faturalanabilir") == 1L;
+                bool faturalanabilir = z.Tam("faturalanabilir") == 1L;
                 // Open means billable and not yet billed; a non-billable record never counts as
                 // open.
-                bool acik = fb && z.Tam("faturalandi") != 1L;
-                N++;
+                bool acik = faturalanabilir && z.Tam("faturalandi") != 1L;
+                Adet++;
                 Saat += saat;
-                FSaat += fb ? saat : 0M;
+                FaturalanabilirSaat += faturalanabilir ? saat : 0M;
                 // The amount is summed for every record, billable or not.
                 Tutar += z.Ondalik("tutar");
                 AcikSaat += acik ? saat : 0M;
@@ -769,16 +767,16 @@ namespace HukukPusula
                 var isTuru = new Dictionary<string, decimal>(StringComparer.Ordinal);
                 foreach (var z in liste)
                 {
-                    long ka = z.Tam("avukat");
-                    if (!avukat.TryGetValue(ka, out var g))
+                    long avukatId = z.Tam("avukat");
+                    if (!avukat.TryGetValue(avukatId, out var g))
                     {
-                        avukat[ka] = g = new ZamanGrubu();
+                        avukat[avukatId] = g = new ZamanGrubu();
                     }
                     g.Ekle(z);
-                    long km = z.Tam("muvekkil_id");
-                    if (!muvekkil.TryGetValue(km, out var gm))
+                    long muvekkilId = z.Tam("muvekkil_id");
+                    if (!muvekkil.TryGetValue(muvekkilId, out var gm))
                     {
-                        muvekkil[km] = gm = new ZamanGrubu();
+                        muvekkil[muvekkilId] = gm = new ZamanGrubu();
                     }
                     gm.Ekle(z);
                     isTuru[z.Metin("is_turu")] = (isTuru.TryGetValue(z.Metin("is_turu"), out var x) ? x : 0M)
@@ -786,25 +784,25 @@ namespace HukukPusula
                 }
                 // Grand totals are summed from the per-lawyer groups; each record is in exactly
                 // one lawyer group, so nothing is counted twice.
-                var toprak = new ZamanGrubu();
+                var toplam = new ZamanGrubu();
 
                 var avukatSatirlari = new List<object[]>();
-                foreach (var (ka, g) in avukat)
+                foreach (var (avukatId, g) in avukat)
                 {
-                    string ad = app.KullaniciAdi(ka);
+                    string ad = app.KullaniciAdi(avukatId);
                     avukatSatirlari.Add(new object[]
                     {
-                        ad.Length > 0 ? ad : "—", Tr.SayiBicim(g.N, 0), Tr.SayiBicim(g.Saat, 2), Tr.SayiBicim(g.FSaat, 2),
-                        "%" + Tr.SayiKisa(g.Saat > 0M ? g.FSaat / g.Saat * 100M : 0M, 0),
+                        ad.Length > 0 ? ad : "—", Tr.SayiBicim(g.Adet, 0), Tr.SayiBicim(g.Saat, 2), Tr.SayiBicim(g.FaturalanabilirSaat, 2),
+                        "%" + Tr.SayiKisa(g.Saat > 0M ? g.FaturalanabilirSaat / g.Saat * 100M : 0M, 0),
                         Tr.ParaBicim(g.Tutar), g.Acik > 0M
                             ? Kalin(Tr.ParaBicim(g.Acik)) : (object)Tr.ParaBicim(0)
                     });
-                    toprak.N += g.N;
-                    toprak.Saat += g.Saat;
-                    toprak.FSaat += g.FSaat;
-                    toprak.Tutar += g.Tutar;
-                    toprak.AcikSaat += g.AcikSaat;
-                    toprak.Acik += g.Acik;
+                    toplam.Adet += g.Adet;
+                    toplam.Saat += g.Saat;
+                    toplam.FaturalanabilirSaat += g.FaturalanabilirSaat;
+                    toplam.Tutar += g.Tutar;
+                    toplam.AcikSaat += g.AcikSaat;
+                    toplam.Acik += g.Acik;
                 }
                 bool yazabilir = app.Kimlik.Izin("zaman_kaydi", "yaz");
                 // Ids are captured in row order so a clicked row index maps back to the right
@@ -839,9 +837,9 @@ namespace HukukPusula
                     {
                         eleman.HorizontalAlignment = HorizontalAlignment.Left;
                     }
-                    return (object[])new object[]
+                    return new object[]
                     {
-                        app.GorunumAdi("muvekkil", mid), Tr.SayiBicim(g.Saat, 2), Tr.SayiBicim(g.FSaat, 2),
+                        app.GorunumAdi("muvekkil", mid), Tr.SayiBicim(g.Saat, 2), Tr.SayiBicim(g.FaturalanabilirSaat, 2),
                         Tr.ParaBicim(g.Tutar), Tr.SayiBicim(g.AcikSaat, 2), g.Acik > 0M
                             ? Kalin(Tr.ParaBicim(g.Acik)) : (object)Tr.ParaBicim(0), paket
                     };
@@ -869,19 +867,19 @@ namespace HukukPusula
                     }),
                     Izgara(new UIElement[]
                     {
-                        Istatistik("Toplam çalışma", Tr.SayiBicim(toprak.Saat, 2) + " saat", "nabiz", "mavi", toprak.N + " kayıt"),
-                        Istatistik("Faturalanabilir", Tr.SayiBicim(toprak.FSaat, 2) + " saat", "para", "yesil",
-                            Tr.ParaBicim(toprak.Tutar)),
-                        Istatistik("Faturalanmamış", Tr.ParaBicim(toprak.Acik), "fis",
-                            toprak.Acik > 0M ? "turuncu" : "gri", Tr.SayiBicim(toprak.AcikSaat, 2) + " saat")
+                        Istatistik("Toplam çalışma", Tr.SayiBicim(toplam.Saat, 2) + " saat", "nabiz", "mavi", toplam.Adet + " kayıt"),
+                        Istatistik("Faturalanabilir", Tr.SayiBicim(toplam.FaturalanabilirSaat, 2) + " saat", "para", "yesil",
+                            Tr.ParaBicim(toplam.Tutar)),
+                        Istatistik("Faturalanmamış", Tr.ParaBicim(toplam.Acik), "fis",
+                            toplam.Acik > 0M ? "turuncu" : "gri", Tr.SayiBicim(toplam.AcikSaat, 2) + " saat")
                     }, 3, 16, 200),
                     Kart(Ui.Tablo(new TabloSutunu[] { new TabloSutunu("Çalışan", false, "2*", 0d, false), "Kayıt:sag",
                         "Toplam saat:sag", "Faturalanabilir saat:sag", "Oran:sag", "Tutar:sag", "Faturalanmamış:sag" },
                         avukatSatirlari,
                         avukatSatirlari.Count > 0
-                            ? (IEnumerable<object>)new object[] { "Toplam", Tr.SayiBicim(toprak.N, 0),
-                                Tr.SayiBicim(toprak.Saat, 2), Tr.SayiBicim(toprak.FSaat, 2), null,
-                                Tr.ParaBicim(toprak.Tutar), Tr.ParaBicim(toprak.Acik) }
+                            ? (IEnumerable<object>)new object[] { "Toplam", Tr.SayiBicim(toplam.Adet, 0),
+                                Tr.SayiBicim(toplam.Saat, 2), Tr.SayiBicim(toplam.FaturalanabilirSaat, 2), null,
+                                Tr.ParaBicim(toplam.Tutar), Tr.ParaBicim(toplam.Acik) }
                             : null, null, "Aralıkta zaman kaydı yok.", false), "Çalışana göre"),
                     Kart(Ui.Tablo(new TabloSutunu[] { new TabloSutunu("Müvekkil", false, "2*", 190d, false), "Toplam saat:sag",
                         "Faturalanabilir saat:sag", "Tutar:sag", "Faturalanmamış saat:sag", "Faturalanmamış tutar:sag",
