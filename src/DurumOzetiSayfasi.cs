@@ -253,7 +253,7 @@ public static class DurumOzetiSayfasi
         var b = BelgeServisi.Yazici(app, "Dosya durum raporu", muvekkil.Metin("ad_soyad_unvan"), null, Saat.Bugun);
         // Each line of the text becomes a separate line in the report box; the text is assumed to
         // use "\n" line endings.
-        b.Kutu("Sayın " + muvekkil.Metin("ad_soyad_unvan"), metin.Split('\n').Select(s => s));
+        b.Kutu("Sayın " + muvekkil.Metin("ad_soyad_unvan"), metin.Split('\n'));
         b.Not("Bu bilgilendirme avukat-müvekkil ilişkisi kapsamında ve yalnızca muhatabına yöneliktir; üçüncü kişilerle paylaşılmamalıdır.");
         b.Imzalar(new Imza("Avukat", "Av. " + app.Kimlik.KullaniciAdSoyad), new Imza("Tebellüğ eden"));
         return b;

@@ -18,7 +18,7 @@ namespace HukukPusula
             var b = Hkp.KalanBilgisi(sonGun, durum);
             // When there is no remaining-days information, null is returned. The panel helpers
             // skip null items.
-            return b == null ? null : Ui.Rozet(b.Value.Item1, b.Value.Item2);
+            return b == null ? null : Ui.Rozet(b.Value.Metin, b.Value.Renk);
         }
 
         public static WrapPanel Dugmeler(params UIElement[] ogeler)
@@ -211,15 +211,15 @@ namespace HukukPusula
         public static Border Yerel(Func<Action, UIElement> uret)
         {
             var kap = new Border();
-            Action ci = null;
-            // The lambda refers to itself through ci, so ci is declared null first and then
+            Action yenile = null;
+            // The lambda refers to itself through yenile, so yenile is declared null first and then
             // assigned. Whatever uret builds can call the action it receives to replace the
             // border's child with a fresh result. Only the Border is returned, so callers keep a
             // stable element while its content is rebuilt.
-            ci = () => { kap.Child = uret(ci); };
+            yenile = () => { kap.Child = uret(yenile); };
             // The first call fills the border right away, so the returned element is never empty
             // unless uret returns null.
-            ci();
+            yenile();
             return kap;
         }
 
@@ -590,7 +590,7 @@ namespace HukukPusula
         public static UIElement PanoFinans(Uygulama app)
         {
             var esik = app.SektorAyarOndalik("avans_uyari_esigi", 1000m);
-            var altta = new List<(Kayit Od, decimal Bakiye)>();
+            var altta = new List<(Kayit Muvekkil, decimal Bakiye)>();
             // At most 500 clients are scanned, in name order. For each one, a count query and a
             // balance lookup are run.
             foreach (var mv in app.Listele("muvekkil", new Kosul(), "ad_soyad_unvan ASC", 500))
@@ -613,12 +613,12 @@ namespace HukukPusula
             var ilk = altta.Take(8).ToList();
             var satirlar = ilk.Select(s => new object[]
             {
-                s.Od.Metin("ad_soyad_unvan"),
-                s.Bakiye < 0 ? Eksi(Tr.ParaBicim(s.Bakiye)) : (UIElement)Ui.Yazi(Tr.ParaBicim(s.Bakiye)),
-                Ui.Baglanti("Talep yazısı", () => Gezgin.Yazdir("muvekkil", s.Od.Id, "avans-talep"))
+                s.Muvekkil.Metin("ad_soyad_unvan"),
+                s.Bakiye < 0 ? Eksi(Tr.ParaBicim(s.Bakiye)) : Ui.Yazi(Tr.ParaBicim(s.Bakiye)),
+                Ui.Baglanti("Talep yazısı", () => Gezgin.Yazdir("muvekkil", s.Muvekkil.Id, "avans-talep"))
             }).ToList();
             var tablo = Ui.Tablo(new[] { new TabloSutunu("Müvekkil", false, "2*"), new TabloSutunu("Bakiye", true, "Auto"), new TabloSutunu("", false, "Auto") },
-                satirlar, null, i => Gezgin.Ac("muvekkil", ilk[i].Od.Id), "Avans bakiyesi eşiğin altında müvekkil yok.");
+                satirlar, null, i => Gezgin.Ac("muvekkil", ilk[i].Muvekkil.Id), "Avans bakiyesi eşiğin altında müvekkil yok.");
             var baslik = Ui.Baslik("Avans bakiyesi eşik altında (" + Tr.ParaBicim(esik) + ")", 3);
             return Ui.Dikey(12,
                 Ui.Izgara(new UIElement[]

@@ -81,55 +81,55 @@ public static class UcretHesaplayiciSayfasi
             p["dava_degeri"] = SayiParam(davaGirdi.Deger ?? 0m);
             p["sozlesme_ucreti"] = SayiParam(sozlesmeGirdi.Deger ?? 0m);
         };
-        var hesapla = Ui.Buton("Tarife ücretini hesapla", "ana", "hesap", () => Gonder(tarifeYaz));
-        hesapla.HorizontalAlignment = HorizontalAlignment.Left;
+        var tarifeHesapla = Ui.Buton("Tarife ücretini hesapla", "ana", "hesap", () => Gonder(tarifeYaz));
+        tarifeHesapla.HorizontalAlignment = HorizontalAlignment.Left;
 
-        var tf = Hkp.TarifeUcretiHesapla(app, mahkeme, davaDegeri);
-        var kart = Ui.Dikey(14, Ui.Form((mahkemeSec, 4), (davaGirdi, 4), (sozlesmeGirdi, 4)), hesapla,
+        var tarife = Hkp.TarifeUcretiHesapla(app, mahkeme, davaDegeri);
+        var tarifeKarti = Ui.Dikey(14, Ui.Form((mahkemeSec, 4), (davaGirdi, 4), (sozlesmeGirdi, 4)), tarifeHesapla,
             Ui.Izgara([
-                Ui.Istatistik("Maktu ücret (" + Hkp.MahkemeTurleri[mahkeme] + ")", Tr.ParaBicim(tf.Maktu, "₺"), "terazi", "mavi", null),
-                Ui.Istatistik("Nispi ücret", davaDegeri > 0 ? Tr.ParaBicim(tf.Nispi, "₺") : "—", "yuzde", "mor",
+                Ui.Istatistik("Maktu ücret (" + Hkp.MahkemeTurleri[mahkeme] + ")", Tr.ParaBicim(tarife.Maktu, "₺"), "terazi", "mavi", null),
+                Ui.Istatistik("Nispi ücret", davaDegeri > 0 ? Tr.ParaBicim(tarife.Nispi, "₺") : "—", "yuzde", "mor",
                     davaDegeri > 0 ? "Dava değeri " + Tr.ParaBicim(davaDegeri, "₺") : "Dava değeri girilmedi"),
-                Ui.Istatistik("Tarife ücreti (alt sınır)", Tr.ParaBicim(tf.Ucret, "₺"), "para", "yesil", "Büyük olan alınır"),
+                Ui.Istatistik("Tarife ücreti (alt sınır)", Tr.ParaBicim(tarife.Ucret, "₺"), "para", "yesil", "Büyük olan alınır"),
                 Ui.Istatistik("Av. K. 164 üst sınır (%25)", davaDegeri > 0 ? Tr.ParaBicim(davaDegeri * 0.25m, "₺") : "—", "kalkan", "turuncu", "Yüzdeli sözleşmeler için"),
             ], sutun: 4));
-        if (tf.Dilimler.Count > 0)
+        if (tarife.Dilimler.Count > 0)
         {
-            ((Panel)kart).Children.Add(Ui.Tablo(
+            tarifeKarti.Children.Add(Ui.Tablo(
                 [new TabloSutunu("Dilim"), new TabloSutunu("Dilime düşen", true, "Auto"), new TabloSutunu("Oran", true, "Auto"), new TabloSutunu("Ücret", true, "Auto")],
-                tf.Dilimler.Select((d, i) => (IEnumerable<object>)new object[] { (i + 1) + ". dilim", Tr.ParaBicim(d.Tutar, "₺"), "%" + Tr.SayiKisa(d.Oran), Tr.ParaBicim(d.Ucret, "₺") }).ToList(),
-                new object[] { "Nispi toplam", null!, null!, Tr.ParaBicim(tf.Nispi, "₺") }));
+                tarife.Dilimler.Select((d, i) => (IEnumerable<object>)new object[] { (i + 1) + ". dilim", Tr.ParaBicim(d.Tutar, "₺"), "%" + Tr.SayiKisa(d.Oran), Tr.ParaBicim(d.Ucret, "₺") }).ToList(),
+                new object[] { "Nispi toplam", null!, null!, Tr.ParaBicim(tarife.Nispi, "₺") }));
         }
         if (sozlesmeUcreti > 0)
         {
             // The 0.01 margin keeps a fee that differs from the tariff only by rounding, up to one
             // kuruş, from being flagged as below the minimum.
-            if (sozlesmeUcreti + 0.01m < tf.Ucret)
+            if (sozlesmeUcreti + 0.01m < tarife.Ucret)
             {
-                ((Panel)kart).Children.Add(Ui.Uyari("Sözleşme ücreti (" + Tr.ParaBicim(sozlesmeUcreti, "₺") + ") AAÜT tarife ücretinin altında. Avukatlık ücreti tarifede belirtilen miktardan az kararlaştırılamaz (Av. K. 164/4).", "hata"));
+                tarifeKarti.Children.Add(Ui.Uyari("Sözleşme ücreti (" + Tr.ParaBicim(sozlesmeUcreti, "₺") + ") AAÜT tarife ücretinin altında. Avukatlık ücreti tarifede belirtilen miktardan az kararlaştırılamaz (Av. K. 164/4).", "hata"));
             }
             else if (davaDegeri > 0 && sozlesmeUcreti > davaDegeri * 0.25m + 0.01m)
             {
-                ((Panel)kart).Children.Add(Ui.Uyari("Sözleşme ücreti dava değerinin %25'ini aşıyor (Av. K. 164/2) — yüzdeli/başarıya bağlı sözleşmelerde üst sınırı aşmayın.", "uyari"));
+                tarifeKarti.Children.Add(Ui.Uyari("Sözleşme ücreti dava değerinin %25'ini aşıyor (Av. K. 164/2) — yüzdeli/başarıya bağlı sözleşmelerde üst sınırı aşmayın.", "uyari"));
             }
             else
             {
-                ((Panel)kart).Children.Add(Ui.Uyari("Sözleşme ücreti tarife alt sınırı ile %25 üst sınırı arasında.", "basari"));
+                tarifeKarti.Children.Add(Ui.Uyari("Sözleşme ücreti tarife alt sınırı ile %25 üst sınırı arasında.", "basari"));
             }
         }
         if (app.Kimlik.Izin("ucret_sozlesmesi", "yaz"))
         {
             // The contract uses the agreed fee when one was entered, otherwise the tariff minimum;
             // the claim value is passed as null for fixed-fee cases.
-            var maktu = sozlesmeUcreti > 0 ? sozlesmeUcreti : tf.Ucret;
+            var maktu = sozlesmeUcreti > 0 ? sozlesmeUcreti : tarife.Ucret;
             var dd = davaDegeri > 0 ? (decimal?)davaDegeri : null;
-            ((Panel)kart).Children.Add(HkpArayuz.Dugmeler(
+            tarifeKarti.Children.Add(HkpArayuz.Dugmeler(
                 Ui.Buton("Bu değerlerle ücret sözleşmesi aç", "ikincil", "duzenle", () => Gezgin.YeniKayit("ucret_sozlesmesi", new { mahkeme_turu = mahkeme, dava_degeri = dd, maktu_tutar = maktu, ucret_turu = "maktu" }))));
         }
-        ((Panel)kart).Children.Add(HkpArayuz.Not("Tarife değerleri Ayarlar › Program ayarları › AAÜT tablolarından okunur; her yıl Resmî Gazete'de yayımlanan tarifeyle güncelleyin. Ceza mahkemelerinde nispi ücret uygulanmaz."));
+        tarifeKarti.Children.Add(HkpArayuz.Not("Tarife değerleri Ayarlar › Program ayarları › AAÜT tablolarından okunur; her yıl Resmî Gazete'de yayımlanan tarifeyle güncelleyin. Ceza mahkemelerinde nispi ücret uygulanmaz."));
 
         // ── 2. Serbest meslek makbuzu: KDV + stopaj ─────────────────────────
-        var hn = Hkp.MakbuzHesapla(yon == "net" ? Hkp.NettenBrute(tutar, kdv, stopajOrani) : tutar, kdv, stopajOrani);
+        var makbuz = Hkp.MakbuzHesapla(yon == "net" ? Hkp.NettenBrute(tutar, kdv, stopajOrani) : tutar, kdv, stopajOrani);
         var tutarGirdi = Ui.Para("Tutar", tutar > 0 ? tutar : null);
         var yonSec = Ui.Secim("Girilen tutar", [new SecimOgesi("brut", "Brüt ücret (makbuzdaki ücret)"), new SecimOgesi("net", "Ele geçecek net (KDV dahil, stopaj düşülmüş)")], yon);
         var kdvGirdi = Ui.Sayi("KDV oranı", kdv, 2, "%");
@@ -143,34 +143,34 @@ public static class UcretHesaplayiciSayfasi
             p["kdv"] = (kdvGirdi.Deger ?? 0m).ToString("0.##", Inv);
             p["stopaj"] = stopajSec.SeciliDeger ?? "1";
         };
-        var hesapla2 = Ui.Buton("Makbuzu hesapla", "ana", "hesap", () => Gonder(makbuzYaz));
-        hesapla2.HorizontalAlignment = HorizontalAlignment.Left;
+        var makbuzHesapla = Ui.Buton("Makbuzu hesapla", "ana", "hesap", () => Gonder(makbuzYaz));
+        makbuzHesapla.HorizontalAlignment = HorizontalAlignment.Left;
 
-        var kart2 = Ui.Dikey(14, Ui.Form((tutarGirdi, 3), (yonSec, 3), (kdvGirdi, 3), (stopajSec, 3)), hesapla2);
+        var makbuzKarti = Ui.Dikey(14, Ui.Form((tutarGirdi, 3), (yonSec, 3), (kdvGirdi, 3), (stopajSec, 3)), makbuzHesapla);
         if (tutar > 0)
         {
-            ((Panel)kart2).Children.Add(Ui.Tablo(
+            makbuzKarti.Children.Add(Ui.Tablo(
                 [new TabloSutunu("Kalem", false, "3*"), new TabloSutunu("Tutar", true, "Auto")],
                 new List<IEnumerable<object>>
                 {
-                    new object[] { "Brüt serbest meslek ücreti", Tr.ParaBicim(hn.Brut, "₺") },
-                    new object[] { "KDV (%" + Tr.SayiKisa(kdv) + ")", "+ " + Tr.ParaBicim(hn.Kdv, "₺") },
-                    new object[] { "Gelir vergisi stopajı (%" + Tr.SayiKisa(stopajOrani) + ")", "− " + Tr.ParaBicim(hn.Stopaj, "₺") },
-                    new object[] { HkpArayuz.Kalin("Avukatın eline geçen (net tahsil)"), HkpArayuz.Kalin(Tr.ParaBicim(hn.Net, "₺")) },
-                    new object[] { "Müvekkilin toplam ödemesi (brüt + KDV)", Tr.ParaBicim(hn.Brut + hn.Kdv, "₺") },
-                    new object[] { "Müvekkilin vergi dairesine yatıracağı stopaj", Tr.ParaBicim(hn.Stopaj, "₺") },
+                    new object[] { "Brüt serbest meslek ücreti", Tr.ParaBicim(makbuz.Brut, "₺") },
+                    new object[] { "KDV (%" + Tr.SayiKisa(kdv) + ")", "+ " + Tr.ParaBicim(makbuz.Kdv, "₺") },
+                    new object[] { "Gelir vergisi stopajı (%" + Tr.SayiKisa(stopajOrani) + ")", "− " + Tr.ParaBicim(makbuz.Stopaj, "₺") },
+                    new object[] { HkpArayuz.Kalin("Avukatın eline geçen (net tahsil)"), HkpArayuz.Kalin(Tr.ParaBicim(makbuz.Net, "₺")) },
+                    new object[] { "Müvekkilin toplam ödemesi (brüt + KDV)", Tr.ParaBicim(makbuz.Brut + makbuz.Kdv, "₺") },
+                    new object[] { "Müvekkilin vergi dairesine yatıracağı stopaj", Tr.ParaBicim(makbuz.Stopaj, "₺") },
                 }));
             if (app.Kimlik.Izin("tahsilat", "yaz"))
             {
                 // Values are copied into locals so the button's closure keeps the figures from
                 // this render.
-                var brutTutar = hn.Brut;
+                var brutTutar = makbuz.Brut;
                 var kdvOran = kdv;
-                ((Panel)kart2).Children.Add(HkpArayuz.Dugmeler(
+                makbuzKarti.Children.Add(HkpArayuz.Dugmeler(
                     Ui.Buton("Tahsilat kaydı oluştur", "ikincil", "cuzdan", () => Gezgin.YeniKayit("tahsilat", new { tur = "vekalet_ucreti", brut_tutar = brutTutar, kdv_orani = kdvOran }))));
             }
         }
-        ((Panel)kart2).Children.Add(HkpArayuz.Not("Netten brüte: brüt = net / (1 + KDV − stopaj). Makbuz GİB e-SMM portalında ya da entegratörde düzenlenir; numarasını tahsilat kaydına yazın. Masraf avansına KDV ve stopaj uygulanmaz."));
-        return Ui.Dikey(16, Ui.Kart(kart, "AAÜT tarife ücreti ve sözleşme sınırları"), Ui.Kart(kart2, "Serbest meslek makbuzu (KDV / stopaj)"));
+        makbuzKarti.Children.Add(HkpArayuz.Not("Netten brüte: brüt = net / (1 + KDV − stopaj). Makbuz GİB e-SMM portalında ya da entegratörde düzenlenir; numarasını tahsilat kaydına yazın. Masraf avansına KDV ve stopaj uygulanmaz."));
+        return Ui.Dikey(16, Ui.Kart(tarifeKarti, "AAÜT tarife ücreti ve sözleşme sınırları"), Ui.Kart(makbuzKarti, "Serbest meslek makbuzu (KDV / stopaj)"));
     }
 }
