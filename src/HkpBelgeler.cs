@@ -55,10 +55,10 @@ public static class HkpBelgeler
 
         // With both tax settings empty this string is just "V.D.", which is treated as missing so
         // no bare label is printed.
-        var browiban = ((app.Ayar("firma_vergi_dairesi", "") ?? "") + " V.D. " + (app.Ayar("firma_vergi_no", "") ?? "")).Trim();
+        var vergiBilgisi = ((app.Ayar("firma_vergi_dairesi", "") ?? "") + " V.D. " + (app.Ayar("firma_vergi_no", "") ?? "")).Trim();
         // Empty lines are filtered out of both boxes, so missing address or tax number lines leave
         // no blank rows.
-        b.Kutular(new KutuIcerigi("Avukat", new[] { "**" + buro + "**", app.Ayar("firma_adres", "") ?? "", browiban == "V.D." ? "" : browiban }.Where(x => x.Length > 0).ToArray()),
+        b.Kutular(new KutuIcerigi("Avukat", new[] { "**" + buro + "**", app.Ayar("firma_adres", "") ?? "", vergiBilgisi == "V.D." ? "" : vergiBilgisi }.Where(x => x.Length > 0).ToArray()),
                    new KutuIcerigi("Müvekkil", new[] { "**" + (muvekkil?.Metin("ad_soyad_unvan")) + "**", muvekkil != null && !muvekkil.Bos("tckn_vkn") ? "TCKN/VKN: " + muvekkil.Metin("tckn_vkn") : "", muvekkil?.Metin("adres") ?? "" }.Where(x => x.Length > 0).ToArray()));
 
         for (int n = 0; n < maddeler.Count; n++)
@@ -96,13 +96,13 @@ public static class HkpBelgeler
         var smm = kayit.Tam("smm_gerekli") == 1;
         // Money-out types reverse the wording and the signatures: the office becomes the payer and
         // the client signs as the one who received it.
-        var odemeAdi = kayit.Metin("tur") is "muvekkile_aktarim" or "avans_iadesi"; // kasadan ÇIKAN para
-        b.Kutu($"{(odemeAdi ? "Ödenen: " : "Sayın ")}{ad}",
+        var odemeMi = kayit.Metin("tur") is "muvekkile_aktarim" or "avans_iadesi"; // kasadan ÇIKAN para
+        b.Kutu($"{(odemeMi ? "Ödenen: " : "Sayın ")}{ad}",
             Tr.TarihBicim(kayit["tarih"]) + $" tarihinde **{Hkp.Etiket(Hkp.TahsilatTurleri, kayit.Metin("tur"))}** olarak **{P(net)}** (yalnız {Tr.Yaziyla(net)}) " +
             $"{(kayit.Metin("odeme_sekli") is ""
                 ? "nakit"
                 : app.Goster("tahsilat", "odeme_sekli", kayit["odeme_sekli"]))} yoluyla " +
-            $"{(odemeAdi ? "ödenmiştir" : "tahsil edilmiştir")}.",
+            $"{(odemeMi ? "ödenmiştir" : "tahsil edilmiştir")}.",
             kayit.Bos("aciklama") ? null : $"Açıklama: {kayit.Metin("aciklama")}");
 
         var rows = new List<(string, string)> { ("Belge no", kayit.Metin("tahsilat_no")) };
@@ -124,7 +124,7 @@ public static class HkpBelgeler
             : "Bu tahsilat serbest meslek kazancı değildir; KDV ve stopaj uygulanmaz.");
 
         var buro = app.Ayar("firma_adi", "") ?? "";
-        b.Imzalar(new Imza("Ödeyen", odemeAdi ? buro : ad), new Imza(odemeAdi ? "Teslim alan" : "Tahsil eden", odemeAdi ? ad : app.KullaniciAdi(kayit.TamVeyaNull("olusturan_id"))));
+        b.Imzalar(new Imza("Ödeyen", odemeMi ? buro : ad), new Imza(odemeMi ? "Teslim alan" : "Tahsil eden", odemeMi ? ad : app.KullaniciAdi(kayit.TamVeyaNull("olusturan_id"))));
     }
 
 
@@ -377,9 +377,9 @@ public static class HkpBelgeler
         var bugun = Tr.Bugun();
         // Varsayılan: EN ESKİ faturalanmamış çalışmanın ayının 1'i → bugün; faturalanmamış yoksa son kayıtlar.
         var erisim = Hkp.ErisimKosulu(app, "dosya_id");
-        var eskiz = app.Listele("zaman_kaydi", new Kosul { ["muvekkil_id"] = id, ["faturalanabilir"] = 1, ["faturalandi !="] = 1 }
+        var enEski = app.Listele("zaman_kaydi", new Kosul { ["muvekkil_id"] = id, ["faturalanabilir"] = 1, ["faturalandi !="] = 1 }
             + erisim, "tarih ASC", 1).FirstOrDefault();
-        var eskiTarih = eskiz?.MetinVeyaNull("tarih") ?? bugun;
+        var eskiTarih = enEski?.MetinVeyaNull("tarih") ?? bugun;
         // The report starts on the first day of the month of the oldest unbilled billable entry,
         // or of the current month when that entry is not in the past or none exists. Taking the
         // first seven characters assumes dates are stored as "yyyy-MM-dd", so "2024-03-17" becomes
@@ -399,7 +399,7 @@ public static class HkpBelgeler
             baslik = "Son çalışmalar (tümü faturalanmış)";
         }
 
-        decimal toplamSaat = 0, faturalanmisSaat = 0, tutar = 0;
+        decimal toplamSaat = 0, faturalanacakSaat = 0, tutar = 0;
         var dosyaAdlari = new Dictionary<long, string>();
         var rows = new List<IReadOnlyList<string>>();
         foreach (var z in calismalar)
@@ -415,14 +415,14 @@ public static class HkpBelgeler
                 dosyaAdlari[dosyaID] = dosyaAd;
             }
             var saat = z.Ondalik("yuvarlanmis_saat");
-            var fatura = z.Tam("faturalanabilir") == 1;
+            var faturalanabilir = z.Tam("faturalanabilir") == 1;
             toplamSaat += saat;
             // Only billable entries that are not yet billed add to the amount and to the hours to
             // be billed. In the fallback list every row is already billed, so both stay zero and
             // only the total hours grow.
-            if (fatura && z.Tam("faturalandi") != 1) { faturalanmisSaat += saat; tutar += z.Ondalik("tutar"); }
+            if (faturalanabilir && z.Tam("faturalandi") != 1) { faturalanacakSaat += saat; tutar += z.Ondalik("tutar"); }
             rows.Add([Tr.TarihBicim(z["tarih"]), app.KullaniciAdi(z.TamVeyaNull("avukat")), dosyaAd, Hkp.EtiketVeyaBos(Hkp.ZamanIsTurleri, z.Metin("is_turu")) + " — " + z.Metin("aciklama"),
-                Tr.SayiBicim(saat, 2), fatura ? P(z["saatlik_ucret"]) : "—", fatura ? P(z["tutar"]) : "Kapsam içi"]);
+                Tr.SayiBicim(saat, 2), faturalanabilir ? P(z["saatlik_ucret"]) : "—", faturalanabilir ? P(z["tutar"]) : "Kapsam içi"]);
         }
 
         var kdv = app.SektorAyarOndalik("kdv_orani", 20m);
@@ -442,7 +442,7 @@ public static class HkpBelgeler
         var satirlar = new List<(string, string)>
         {
             ("Toplam çalışma", Tr.SayiBicim(toplamSaat, 2) + " saat"),
-            ("Faturalanacak çalışma", Tr.SayiBicim(faturalanmisSaat, 2) + " saat"),
+            ("Faturalanacak çalışma", Tr.SayiBicim(faturalanacakSaat, 2) + " saat"),
             ("Ücret (brüt)", P(makbuz.Brut)),
             ("KDV (%" + Tr.SayiKisa(kdv, 2) + ")", P(makbuz.Kdv)),
         };
@@ -458,7 +458,7 @@ public static class HkpBelgeler
 
     private static readonly System.Globalization.CultureInfo Inv = System.Globalization.CultureInfo.InvariantCulture;
 
-    internal static string gf(bool secili) => secili ? "■" : "□";
+    internal static string Kutucuk(bool secili) => secili ? "■" : "□";
 
     public static void KvkkAydinlatma(BelgeYazici b, Kayit kayit, Uygulama app)
     {
@@ -486,10 +486,10 @@ public static class HkpBelgeler
                 ("Telefon", Tr.TelefonBicim(kayit.Metin("telefon"))), ("E-posta", kayit.Metin("eposta")) }, 2);
             // Each tick box reflects a stored flag. The information box is ticked whenever an
             // information date has been recorded.
-            k.Paragraf(gf(!kayit.Bos("kvkk_aydinlatma_tarihi")) + "  Yukarıdaki aydınlatma metnini okudum ve bilgilendirildim.", Hiza.Sol);
-            k.Paragraf(gf(kayit.Tam("acik_riza") == 1) + "  Dosyamın gerektirdiği ölçüde sağlık, ceza mahkûmiyeti gibi özel nitelikli kişisel verilerimin avukatlık hizmeti amacıyla işlenmesine açık rıza veriyorum.", Hiza.Sol);
-            k.Paragraf(gf(kayit.Tam("whatsapp_bilgilendirme") == 1) + "  Dosyalarımın durumu hakkında WhatsApp üzerinden bilgilendirilmeyi kabul ediyorum (özel nitelikli dosyalarda yalnızca \"gelişme var, büroyu arayınız\" mesajı gönderilir).", Hiza.Sol);
-            k.Paragraf(gf(kayit.Tam("eposta_bilgilendirme") == 1) + "  Dosya durum bilgilendirmelerinin e-posta adresime gönderilmesini kabul ediyorum.", Hiza.Sol);
+            k.Paragraf(Kutucuk(!kayit.Bos("kvkk_aydinlatma_tarihi")) + "  Yukarıdaki aydınlatma metnini okudum ve bilgilendirildim.", Hiza.Sol);
+            k.Paragraf(Kutucuk(kayit.Tam("acik_riza") == 1) + "  Dosyamın gerektirdiği ölçüde sağlık, ceza mahkûmiyeti gibi özel nitelikli kişisel verilerimin avukatlık hizmeti amacıyla işlenmesine açık rıza veriyorum.", Hiza.Sol);
+            k.Paragraf(Kutucuk(kayit.Tam("whatsapp_bilgilendirme") == 1) + "  Dosyalarımın durumu hakkında WhatsApp üzerinden bilgilendirilmeyi kabul ediyorum (özel nitelikli dosyalarda yalnızca \"gelişme var, büroyu arayınız\" mesajı gönderilir).", Hiza.Sol);
+            k.Paragraf(Kutucuk(kayit.Tam("eposta_bilgilendirme") == 1) + "  Dosya durum bilgilendirmelerinin e-posta adresime gönderilmesini kabul ediyorum.", Hiza.Sol);
             k.Not("Açık rızanızı ve iletişim izinlerinizi dilediğiniz zaman geri alabilirsiniz; geri alma geçmişteki işlemleri etkilemez. Bilgilendirme mesajları reklam ya da tanıtım içermez.");
             // Without a recorded information date, a blank date line is printed for filling in by
             // hand.

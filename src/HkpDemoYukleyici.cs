@@ -35,7 +35,7 @@ internal sealed class HkpDemoYukleyici
     }
 
     /// <summary>Bugünden n gün sonrası (yyyy-MM-dd).</summary>
-    private string G(int n) => (string)Tr.TarihEkle(bugun, n, "day");
+    private string G(int n) => Tr.TarihEkle(bugun, n, "day");
 
     /// <summary>Hafta sonuna düşen tarihi pazartesiye öteler.</summary>
     private string Isg(int n)
@@ -47,7 +47,7 @@ internal sealed class HkpDemoYukleyici
         // IsoGun counts Monday as 1 and Sunday as 7, so 8 - g moves Saturday (6) forward by two
         // days and Sunday (7) by one, both landing on Monday. Weekdays (1 to 5) are returned as
         // they are.
-        return g < 6 ? t : (string)Tr.TarihEkle(t, 8 - g, "day");
+        return g < 6 ? t : Tr.TarihEkle(t, 8 - g, "day");
     }
 
     /// <summary>Gün offseti + saat → yyyy-MM-dd HH:mm:ss</summary>
@@ -106,7 +106,7 @@ internal sealed class HkpDemoYukleyici
     }
 
     /// <summary>İcra takibinin bağlı olduğu dosya_id'yi getirir.</summary>
-    private long DosyaOf(string k) => app.Db.DegerTam("SELECT dosya_id FROM icra_takip WHERE id = ?", takip[k]);
+    private long TakipDosyasi(string k) => app.Db.DegerTam("SELECT dosya_id FROM icra_takip WHERE id = ?", takip[k]);
 
     /// <summary>
     /// The order is fixed by lookups between steps. Clients fill 'muv', cases fill 'dosya',
@@ -833,7 +833,7 @@ internal sealed class HkpDemoYukleyici
         void Masraf(string? d, int gun, string tur, decimal tutar, string ac = "", string? icraK = null, string odeyen = "buro_kasasi") =>
             app.Kaydet("masraf", new Kayit
             {
-                ["dosya_id"] = icraK != null ? DosyaOf(icraK) : dosya[d], ["icra_takip_id"] = icraK != null ? takip[icraK] : null,
+                ["dosya_id"] = icraK != null ? TakipDosyasi(icraK) : dosya[d], ["icra_takip_id"] = icraK != null ? takip[icraK] : null,
                 ["tarih"] = G(gun), ["tur"] = tur, ["tutar"] = tutar, ["odeyen"] = odeyen,
                 ["muvekkile_yansit"] = 1, ["aciklama"] = ac.Length > 0 ? ac : null,
             }, null, null, s);
@@ -999,7 +999,7 @@ internal sealed class HkpDemoYukleyici
         ZamanKaydi(dosya["iseiade"], -1, av1, "dilekce", 130, "Cevap dilekçesi taslağı");
         ZamanKaydi(dosya["trafik"], -5, av1, "arastirma", 120, "Gerekçeli kararın incelenmesi; istinaf sebepleri notu", fat: 0);
         // This entry belongs to the case of the Kuzey enforcement file, not to a named case.
-        ZamanKaydi(DosyaOf("kuzey"), -11, av1, "yazisma", 30, "Haciz talebi ve banka müzekkereleri", fat: 0);
+        ZamanKaydi(TakipDosyasi("kuzey"), -11, av1, "yazisma", 30, "Haciz talebi ve banka müzekkereleri", fat: 0);
 
         void ZamanKaydi(long dosyaId, int gun, long kim, string tur, int dk, string ac, int fat = 1, decimal? ucret = null)
         {
@@ -1055,7 +1055,7 @@ internal sealed class HkpDemoYukleyici
         {
             // Each instalment is recorded as paid 3 days after its due date. For example, a due
             // date of the 5th gives the 8th.
-            var vadedekisi = (string)Tr.TarihEkle(app.Db.DegerMetin("SELECT vade_tarihi FROM ucret_taksit WHERE id = ?", d[i]) ?? string.Empty, 3, "day");
+            var vadedekisi = Tr.TarihEkle(app.Db.DegerMetin("SELECT vade_tarihi FROM ucret_taksit WHERE id = ?", d[i]) ?? string.Empty, 3, "day");
             // The loop stops at the first payment date still in the future, or after 9 payments,
             // whichever comes first. The instalments are in date order, so every one after that is
             // also unpaid.
@@ -1108,7 +1108,7 @@ internal sealed class HkpDemoYukleyici
         })
             app.Kaydet("gorev", new Kayit
             {
-                ["baslik"] = baslik, ["dosya_id"] = dosyaAnahtari != null ? dosya[dosyaAnahtari] : (tur == "icra_islemi" ? DosyaOf("kuzey") : null), ["tur"] = tur,
+                ["baslik"] = baslik, ["dosya_id"] = dosyaAnahtari != null ? dosya[dosyaAnahtari] : (tur == "icra_islemi" ? TakipDosyasi("kuzey") : null), ["tur"] = tur,
                 ["atanan"] = kim, ["atayan"] = av1, ["son_tarih"] = tarih, ["oncelik"] = oncelik,
                 ["durum"] = durum, ["aciklama"] = null,
             }, null, null, s);

@@ -231,8 +231,8 @@ namespace HukukPusula
                 {
                     // Formatting with the invariant culture keeps the id a plain digit string,
                     // because it is concatenated straight into the SQL condition.
-                    var b = Hkp.Ben(app).ToString(System.Globalization.CultureInfo.InvariantCulture);
-                    k.Add("(`atanan` = " + b + " OR `atayan` = " + b + ")");
+                    var benimId = Hkp.Ben(app).ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    k.Add("(`atanan` = " + benimId + " OR `atayan` = " + benimId + ")");
                 }
                 return k;
             });
@@ -328,15 +328,15 @@ namespace HukukPusula
         /// </summary>
         private static string SureRengi(Kayit k)
         {
-            string d = k.Metin("durum");
-            if (d == "kacirildi") return "kirmizi";
+            string durum = k.Metin("durum");
+            if (durum == "kacirildi") return "kirmizi";
             // Statuses other than pending or missed, such as completed, are grey.
-            if (d != "bekliyor") return "gri";
-            long? kg = k.TamVeyaNull("kalan_gun");
+            if (durum != "bekliyor") return "gri";
+            long? kalanGun = k.TamVeyaNull("kalan_gun");
             // A missing second-lawyer check makes the row red regardless of how many days remain.
             // With the check, 1 or fewer days is red and 2 to 7 is yellow.
-            if (k.Tam("kontrol_onayi") == 0 || (kg != null && kg <= 1)) return "kirmizi";
-            return kg != null && kg <= 7 ? "sari" : null;
+            if (k.Tam("kontrol_onayi") == 0 || (kalanGun != null && kalanGun <= 1)) return "kirmizi";
+            return kalanGun != null && kalanGun <= 7 ? "sari" : null;
         }
 
         /// <summary>Sektöre özel örnek ekranlar.</summary>
@@ -346,14 +346,14 @@ namespace HukukPusula
             var istinaf = Hkp.SureTanimiKod(app, "HMK_ISTINAF");
             // An open civil file is attached to the sample if one exists; otherwise 0 is sent as
             // the file id.
-            var davaci = app.Listele("dosya", new Kosul { ["durum"] = "acik", ["tur"] = "hukuk" }, "id ASC", 1)
+            var hukukDosyasi = app.Listele("dosya", new Kosul { ["durum"] = "acik", ["tur"] = "hukuk" }, "id ASC", 1)
                 .FirstOrDefault();
             // Each data-dependent sample is produced only when its seed data is found. The fee
             // calculator and bulk enforcement samples use fixed inputs and are always produced.
             if (istinaf != null)
                 yield return new EkranSenaryosu("sayfa-sure-hesaplayici-sonuc", "s:sure-hesaplayici",
                     new { tanim = istinaf.Id, bas = Hkp.TarihMetni(Saat.Bugun.AddDays(-3)),
-                        dosya = davaci?.Id ?? 0L });
+                        dosya = hukukDosyasi?.Id ?? 0L });
             // Kapak hesabı: en çok tahsilatı olan takip.
             var takip = app.Db.DegerTam("SELECT icra_takip_id FROM tahsilat WHERE tur = 'icra_tahsilati' AND icra_takip_id IS NOT NULL GROUP BY icra_takip_id ORDER BY COUNT(*) DESC, icra_takip_id LIMIT 1");
             if (takip != 0)

@@ -20,7 +20,7 @@ public static class TopluIcraSayfasi
     private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
     // Toplu açılışın beklenen sütun sırası — Sablon ile aynı olmalı
-    public static readonly (string, string)[] Sutunlar =
+    public static readonly (string Anahtar, string Baslik)[] Sutunlar =
     [
         ("muvekkil", "Alacaklı (müvekkil adı / no / VKN)"), ("borclu", "Borçlu adı ünvanı"),
         ("tckn_vkn", "Borçlu TCKN/VKN"), ("adres", "Borçlu adresi"),
@@ -33,7 +33,7 @@ public static class TopluIcraSayfasi
     public sealed class OnizlemeSatiri
     {
         public int No { get; init; }
-        public Dictionary<string, string> V { get; init; } = new(StringComparer.Ordinal);
+        public Dictionary<string, string> Degerler { get; init; } = new(StringComparer.Ordinal);
         public List<string> Hatalar { get; init; } = [];
         public long? MuvekkilId { get; init; }
         public string Tckn { get; init; } = string.Empty;
@@ -78,9 +78,9 @@ public static class TopluIcraSayfasi
             var c = satirlar[i];
             var v = new Dictionary<string, string>(StringComparer.Ordinal);
             // Missing trailing cells become empty strings, so every column key is always present
-            // in V, whatever the row length.
+            // in Degerler, whatever the row length.
             for (var s = 0; s < Sutunlar.Length; s++)
-                v[Sutunlar[s].Item1] = (s < c.Count ? c[s] : string.Empty).Trim();
+                v[Sutunlar[s].Anahtar] = (s < c.Count ? c[s] : string.Empty).Trim();
 
             var hatalar = new List<string>();
             var muvekkilId = muvekkiller.TryGetValue(Tr.TrKucuk(v["muvekkil"]), out var mv) ? (long?)mv : null;
@@ -120,7 +120,7 @@ public static class TopluIcraSayfasi
 
             sonuc.Add(new OnizlemeSatiri
             {
-                No = i + ilk, V = v, Hatalar = hatalar,
+                No = i + ilk, Degerler = v, Hatalar = hatalar,
                 MuvekkilId = muvekkilId, Tckn = tckn,
                 TakipTuru = Hkp.SecenekBul(Hkp.TakipTurleri, v["takip_turu"], "ilamsiz_ornek7"),
                 Dayanak = Hkp.SecenekBul(dayanaklar, v["dayanak"], "fatura"),
@@ -148,7 +148,7 @@ public static class TopluIcraSayfasi
                 var kalemler = new List<Kayit>
                 {
                     new() { ["kalem_turu"] = "asil_alacak",
-                        ["aciklama"] = $"{(s.V["dayanak"].Length > 0 ? s.V["dayanak"] : "Asıl alacak")} {s.V["dayanak_no"]}".Trim(),
+                        ["aciklama"] = $"{(s.Degerler["dayanak"].Length > 0 ? s.Degerler["dayanak"] : "Asıl alacak")} {s.Degerler["dayanak_no"]}".Trim(),
                         ["tutar"] = s.Asil, ["faiz_isleyecek_mi"] = 1,
                         ["faiz_baslangic"] = s.Vade ?? s.TakipTarihi },
                 };
@@ -161,17 +161,17 @@ public static class TopluIcraSayfasi
                 app.Kaydet("icra_takip", new Kayit
                 {
                     ["muvekkil_id"] = s.MuvekkilId,
-                    ["borclu_ozet"] = s.V["borclu"],
+                    ["borclu_ozet"] = s.Degerler["borclu"],
                     ["borclu_tckn_vkn"] = s.Tckn,
-                    ["borclu_adres"] = Hkp.DoluVeyaNull(s.V["adres"]),
+                    ["borclu_adres"] = Hkp.DoluVeyaNull(s.Degerler["adres"]),
                     ["takip_turu"] = s.TakipTuru,
                     ["dayanak"] = s.Dayanak,
-                    ["dayanak_no"] = Hkp.DoluVeyaNull(s.V["dayanak_no"]),
+                    ["dayanak_no"] = Hkp.DoluVeyaNull(s.Degerler["dayanak_no"]),
                     ["vade_tarihi"] = s.Vade,
                     ["takip_tarihi"] = s.TakipTarihi,
                     ["faiz_turu"] = s.FaizTuru,
-                    ["icra_dairesi"] = Hkp.DoluVeyaNull(s.V["icra_dairesi"]),
-                    ["portfoy_kodu"] = Hkp.DoluVeyaNull(s.V["portfoy"]),
+                    ["icra_dairesi"] = Hkp.DoluVeyaNull(s.Degerler["icra_dairesi"]),
+                    ["portfoy_kodu"] = Hkp.DoluVeyaNull(s.Degerler["portfoy"]),
                     ["asama"] = "acildi",
                 }, null, kalemler, KaydetSecenek.SessizSecenek);
                 sayac++;
@@ -230,11 +230,11 @@ public static class TopluIcraSayfasi
         var yazabilir = app.Kimlik.Izin("icra_takip", "yaz");
         var durum = Durumlar.GetValue(b, _ => new Durum());
         var panel = Ui.Dikey(16);
-        var secicim = Ui.Yatay(8);
+        var sekmeSecici = Ui.Yatay(8);
         foreach (var (anahtar, etiket) in new[] { ("ice", "Toplu takip girişi (Excel / CSV)"), ("islem", "Toplu aşama · tebliğ · masraf"), ("kesinlesme", "Kesinleşme kontrolü") })
-            secicim.Children.Add(Ui.Buton(etiket, anahtar == sekme ? "ana" : "ikincil", null, () =>
+            sekmeSecici.Children.Add(Ui.Buton(etiket, anahtar == sekme ? "ana" : "ikincil", null, () =>
                 { if (sekme == anahtar) return; b.Parametreler.Clear(); b.Parametreler["sekme"] = anahtar; b.Yenile(); }));
-        panel.Children.Add(secicim);
+        panel.Children.Add(sekmeSecici);
 
         var govde = new SayfaIcerigi(panel);
         switch (sekme)
@@ -259,7 +259,7 @@ public static class TopluIcraSayfasi
         var cikti = new List<UIElement>
         {
             Ui.Uyari("Şablonu Excel'de doldurup kaydedin (Excel .xlsx ya da \"CSV (noktalı virgülle ayrılmış)\") ve dosyayı seçin ya da satırları aşağıya yapıştırın. Sütun sırası: " +
-                     string.Join(" · ", Sutunlar.Select(s => s.Item2)) +
+                     string.Join(" · ", Sutunlar.Select(s => s.Baslik)) +
                      ". Takip türü, dayanak ve faiz türü adla yazılabilir (ör. \"Kambiyo\", \"Bono\", \"Ticari avans\"). Her satır doğrulanır; " +
                      "hatalı satırlar aktarılmaz ve hata raporu olarak indirilebilir.", "bilgi"),
         };
@@ -272,10 +272,10 @@ public static class TopluIcraSayfasi
             {
                 r.No.ToString(Inv),
                 r.Hatalar.Count > 0 ? Ui.Rozet("Hatalı", "kirmizi") : Ui.Rozet("Geçerli", "yesil"),
-                r.V["muvekkil"],
-                HkpArayuz.IkiSatir(r.V["borclu"], r.Tckn),
+                r.Degerler["muvekkil"],
+                HkpArayuz.IkiSatir(r.Degerler["borclu"], r.Tckn),
                 HkpArayuz.IkiSatir(Hkp.EtiketVeyaBos(Hkp.TakipTurleri, r.TakipTuru),
-                    $"{Hkp.EtiketVeyaBos(app.Varlik("icra_takip").Alan("dayanak")?.Secenekler ?? [], r.Dayanak)} {r.V["dayanak_no"]}".Trim()),
+                    $"{Hkp.EtiketVeyaBos(app.Varlik("icra_takip").Alan("dayanak")?.Secenekler ?? [], r.Dayanak)} {r.Degerler["dayanak_no"]}".Trim()),
                 Tr.TarihBicim(r.TakipTarihi),
                 HkpArayuz.IkiSatir(Tr.ParaBicim(r.Asil), r.Islemis > 0 ? "+ " + Tr.ParaBicim(r.Islemis) + " faiz" : null),
                 r.Hatalar.Count > 0 ? HataYazisi(string.Join("; ", r.Hatalar)) : null,
@@ -309,11 +309,11 @@ public static class TopluIcraSayfasi
             if (hatali > 0)
                 dugmeler.Add(Ui.Buton($"Hata raporunu indir ({hatali})", "hayalet", "indir", () =>
                 {
-                    var basliklar = Sutunlar.Select(s => s.Item2).Append("Hata").ToList();
+                    var basliklar = Sutunlar.Select(s => s.Baslik).Append("Hata").ToList();
                     // Errors are rebuilt from the stored rows rather than the preview, for the
                     // same reason.
                     var hataSatirlari = Coz(app, durum.Satirlar!).Where(r => r.Hatalar.Count > 0)
-                        .Select(r => (IReadOnlyList<object?>)Sutunlar.Select(s => (object?)r.V[s.Item1]).Append(string.Join("; ", r.Hatalar)).ToList()).ToList();
+                        .Select(r => (IReadOnlyList<object?>)Sutunlar.Select(s => (object?)r.Degerler[s.Anahtar]).Append(string.Join("; ", r.Hatalar)).ToList()).ToList();
                     DisaAktar.Tablo(app, $"toplu-takip-hatalar-{Tr.Bugun()}", "Hatalar", basliklar, hataSatirlari);
                 }));
             dugmeler.Add(Ui.Buton("Önizlemeyi temizle", "hayalet", "kapat", () => { durum.Satirlar = null; b.Yenile(); }));
@@ -342,7 +342,7 @@ public static class TopluIcraSayfasi
                 ["Ege Finans Faktoring A.Ş.", "Ali Veli", "10000000146", "Kızılay Mah. 5. Sok. No:3 Ankara", "Kambiyo", "Bono", "BN-778", "01.10.2026", bugunTr, "48.500,00", "0", "Yasal faiz", "Ankara 3. İcra Dairesi", "EGE-2026-Q4"],
             ];
             IReadOnlyList<IReadOnlyList<object?>> satirlar = ornek;
-            DisaAktar.Tablo(app, "toplu-takip-sablonu", "Toplu takip", Sutunlar.Select(s => s.Item2).ToList(), satirlar);
+            DisaAktar.Tablo(app, "toplu-takip-sablonu", "Toplu takip", Sutunlar.Select(s => s.Baslik).ToList(), satirlar);
         });
         cikti.Add(Ui.Kart(Ui.Dikey(12, metin, HkpArayuz.Dugmeler(oku, dosyaSec, sablon)), "Takip listesi"));
         return cikti;
@@ -453,7 +453,7 @@ public static class TopluIcraSayfasi
         portfoySec.Width = 180;
         var asamaSec = Ui.Secim(null, HkpArayuz.Ogeler(Hkp.IcraAsamalari), asama.Length > 0 ? asama : null, "Tüm aşamalar");
         asamaSec.Width = 190;
-        var sur = Ui.Buton("Süz", "ikincil", "filtre", () =>
+        var suz = Ui.Buton("Süz", "ikincil", "filtre", () =>
         {
             b.Parametreler.Clear(); b.Parametreler["sekme"] = "islem";
             // A value of 0 or one that cannot be read means all creditors, so no parameter is
@@ -463,7 +463,7 @@ public static class TopluIcraSayfasi
             if (!string.IsNullOrEmpty(asamaSec.SeciliDeger)) b.Parametreler["asama"] = asamaSec.SeciliDeger!;
             b.Yenile();
         });
-        List<UIElement> cikti = [Ui.Kart(HkpArayuz.Cubuk(muvekkilSec, portfoySec, asamaSec, sur))];
+        List<UIElement> cikti = [Ui.Kart(HkpArayuz.Cubuk(muvekkilSec, portfoySec, asamaSec, suz))];
 
         var secimler = new List<CheckBox>();
         var toplamKalan = takipler.Sum(t => t.Ondalik("kalan_alacak"));
@@ -501,7 +501,7 @@ public static class TopluIcraSayfasi
 
         UIElement? faizYenile = yazabilir ? Ui.Buton("Tutarları bugüne göre yenile", "hayalet", "yenile", () =>
         {
-            var hedef = secili().ToList();
+            var hedef = Secilenler().ToList();
             // With nothing ticked, the refresh covers every non-closed case, not only the filtered
             // rows on screen.
             if (hedef.Count == 0) hedef = app.Db.KolonTam("SELECT id FROM icra_takip WHERE asama <> 'kapandi'");
@@ -514,11 +514,11 @@ public static class TopluIcraSayfasi
 
         var yeniAsama = Ui.Secim("Yeni aşama", HkpArayuz.Ogeler(Hkp.IcraAsamalari), null, "Seçiniz…");
         var asamaUygula = Ui.Buton("Seçilenlere uygula", "ikincil", "onay", () =>
-        { AsamaUygula(app, secili(), yeniAsama.SeciliDeger ?? string.Empty); b.Yenile(); });
+        { AsamaUygula(app, Secilenler(), yeniAsama.SeciliDeger ?? string.Empty); b.Yenile(); });
 
         var tebligTarihi = Ui.Tarih("Tebliğ tarihi");
         var tebligUygula = Ui.Buton("İşle ve itiraz sürelerini aç", "ikincil", "saat", () =>
-        { TebligIsle(app, secili(), tebligTarihi.Deger is { } tg ? Hkp.TarihMetni(tg) : null); b.Yenile(); });
+        { TebligIsle(app, Secilenler(), tebligTarihi.Deger is { } tg ? Hkp.TarihMetni(tg) : null); b.Yenile(); });
 
         var masrafTur = Ui.Secim("Masraf türü", HkpArayuz.Ogeler(Hkp.MasrafTurleri), "tebligat");
         var masrafTutar = Ui.Para("Toplam tutar");
@@ -530,7 +530,7 @@ public static class TopluIcraSayfasi
             (dagitim, AlanGenisligi.Yari), (masrafTarih, AlanGenisligi.Yari),
             (masrafAciklama, AlanGenisligi.Tam));
         var masrafUygula = Ui.Buton("Seçilenlere dağıt", "ikincil", "fis", () =>
-        { MasrafDagit(app, secili(), masrafTur.SeciliDeger ?? "icra_masrafi", masrafTutar.Deger ?? 0, masrafTarih.Deger is { } mt ? Hkp.TarihMetni(mt) : Tr.Bugun(), dagitim.SeciliDeger ?? "esit", masrafAciklama.Deger); b.Yenile(); });
+        { MasrafDagit(app, Secilenler(), masrafTur.SeciliDeger ?? "icra_masrafi", masrafTutar.Deger ?? 0, masrafTarih.Deger is { } mt ? Hkp.TarihMetni(mt) : Tr.Bugun(), dagitim.SeciliDeger ?? "esit", masrafAciklama.Deger); b.Yenile(); });
 
         foreach (var dugme in new[] { asamaUygula, tebligUygula, masrafUygula }) dugme.HorizontalAlignment = HorizontalAlignment.Left;
         cikti.Add(Ui.Kart(Ui.Izgara([
@@ -542,7 +542,7 @@ public static class TopluIcraSayfasi
 
         // Reads the ticked boxes at click time, so each action uses the selection as it is when
         // pressed.
-        IReadOnlyList<long> secili() => secimler.Where(c => c.IsChecked == true).Select(c => (long)c.Tag!).ToList();
+        IReadOnlyList<long> Secilenler() => secimler.Where(c => c.IsChecked == true).Select(c => (long)c.Tag!).ToList();
     }
 
     private static Border Bolum(string baslik, UIElement icerik)
