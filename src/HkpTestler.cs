@@ -125,19 +125,19 @@ namespace HukukPusula
 
                 // This only changes the session user; approval itself is done by the following
                 // Kaydet call.
-                void Onayla(Kayit kim) => Hkp.OturumAyarla(app, kim);
+                void GirisYap(Kayit kim) => Hkp.OturumAyarla(app, kim);
                 var onceki = app.Kimlik.Kullanici;
                 // The session user is swapped to test each role and is restored in the finally
                 // block, so later tests run as the original user.
                 try
                 {
-                    Onayla(stajyer);
+                    GirisYap(stajyer);
                     app.Dogrula(Engellendi(() => app.Kaydet("sure_takip",
                         new Kayit { ["kontrol_onayi"] = 1 }, sid)), "Stajyer süre onayı verememeli.");
-                    Onayla(av1);
+                    GirisYap(av1);
                     app.Dogrula(Engellendi(() => app.Kaydet("sure_takip",
                         new Kayit { ["kontrol_onayi"] = 1 }, sid)), "Sürenin sorumlusu kendi süresini onaylayamamalı.");
-                    Onayla(av2);
+                    GirisYap(av2);
                     app.Dogrula(!Engellendi(() => app.Kaydet("sure_takip",
                         new Kayit { ["kontrol_onayi"] = 1 }, sid)), "Kontrol eden avukat onaylayabilmeli.");
                     sure = app.Bul("sure_takip", sid);
@@ -191,15 +191,15 @@ namespace HukukPusula
                     "Kontrol eden dosya ekibinden atanmalı ve onay beklemeli.");
 
                 // Ertelenen duruşma: sonraki duruşma ve ara karar süresi açılır.
-                var duruşmaZamani = Tr.TarihEkle(Tr.Bugun(), 30) + " 10:00:00";
+                var durusmaZamani = Tr.TarihEkle(Tr.Bugun(), 30) + " 10:00:00";
                 var durusma = app.Kaydet("durusma", new Kayit
                 {
                     ["dosya_id"] = dosya, ["tur"] = "durusma", ["tarih_saat"] = "2026-07-13 10:00:00",
                     ["katilacak"] = av.Id, ["sonuc"] = "ertelendi",
                     ["ara_karar"] = "Delil listesi için 2 hafta kesin süre",
-                    ["ara_karar_suresi"] = 14, ["sonraki_durusma"] = duruşmaZamani
+                    ["ara_karar_suresi"] = 14, ["sonraki_durusma"] = durusmaZamani
                 });
-                app.Dogrula(app.Say("durusma", new Kosul { ["dosya_id"] = dosya, ["tarih_saat"] = duruşmaZamani }) == 1,
+                app.Dogrula(app.Say("durusma", new Kosul { ["dosya_id"] = dosya, ["tarih_saat"] = durusmaZamani }) == 1,
                     "Sonraki duruşma kaydı açılmalı.");
                 app.Dogrula(app.Say("gorev", new Kosul { ["dosya_id"] = dosya, ["tur"] = "durusma_hazirligi" }) >= 1,
                     "Yeni duruşma için hazırlık görevi açılmalı.");
@@ -230,10 +230,10 @@ namespace HukukPusula
                 app.Dogrula(t.Tam("dosya_id") > 0 && app.Say("taraf", new Kosul { ["icra_takip_id"] = takip }) == 1,
                     "Takipte büro dosyası ve borçlu tarafı kendiliğinden açılmalı.");
                 app.Dogrula(t.Metin("asama") == "teblig_edildi", "Ödeme emri tebliğ tarihi girilince aşama \"tebliğ edildi\" olmalı.");
-                var takipSüresi = app.Listele("sure_takip", new Kosul { ["icra_takip_id"] = takip }).FirstOrDefault();
+                var takipSuresi = app.Listele("sure_takip", new Kosul { ["icra_takip_id"] = takip }).FirstOrDefault();
                 // The objection period is 05.01 plus 7 days, which is 12.01. It is not extended
                 // because it does not fall in recess.
-                app.Dogrula(takipSüresi != null && takipSüresi.Metin("gecerli_son_gun") == "2026-01-12",
+                app.Dogrula(takipSuresi != null && takipSuresi.Metin("gecerli_son_gun") == "2026-01-12",
                     "İİK 62 itiraz süresi 05.01 + 7 gün = 12.01 olmalı.");
 
                 app.Kaydet("masraf", new Kayit { ["dosya_id"] = t.Tam("dosya_id"), ["icra_takip_id"] = takip, ["tarih"] = "2026-01-01", ["tur"] = "pesin_harc", ["tutar"] = 500, ["odeyen"] = "buro_kasasi" }, null, null, KaydetSecenek.SessizSecenek);
@@ -253,9 +253,9 @@ namespace HukukPusula
                 app.Dogrula(Yakin(hesap.KalanAlacak, 100470, 0.01M), "Kalan alacak 100.470 TL olmalı, bulunan: " + S(hesap.KalanAlacak));
                 app.Dogrula(Yakin(hesap.PesinHarc, 500, 0.01M), "Peşin harç binde 5 olmalı.");
                 // AAÜT: nispi dilimler; icra vekâlet ücreti maktu ücretten düşük olamaz.
-                app.Dogrula(Yakin(Hkp.AautNispi(app, 500000).Item1, 79000, 0.01M), "AAÜT nispi: 400.000 × %16 + 100.000 × %15 = 79.000 olmalı.");
+                app.Dogrula(Yakin(Hkp.AautNispi(app, 500000).Ucret, 79000, 0.01M), "AAÜT nispi: 400.000 × %16 + 100.000 × %15 = 79.000 olmalı.");
                 // For a small claim, the fee is raised to the fixed enforcement-office minimum.
-                app.Dogrula(Yakin(Hkp.IcraVekalet(app, 20000, 20000).Item1, Hkp.AautMaktu(app, "icra_dairesi"), 0.01M),
+                app.Dogrula(Yakin(Hkp.IcraVekalet(app, 20000, 20000).Ucret, Hkp.AautMaktu(app, "icra_dairesi"), 0.01M),
                     "Küçük takipte vekâlet ücreti icra dairesi maktu ücretinden az olmamalı.");
                 // Tahsilat takip kartındaki toplama yansır.
                 app.Dogrula(Yakin(app.Bul("icra_takip", takip).Ondalik("tahsil_edilen"), 5000, 0.01M), "Tahsilat takip kartına yansımalı.");
@@ -313,16 +313,16 @@ namespace HukukPusula
                 app.Dogrula(Yakin(s.Ondalik("toplam_ucret"), 60000, 0.01M) && s.Metin("uyari_notu").Contains("%25", StringComparison.Ordinal),
                     "Nispi %30 ücret %25 sınırını aşmalı ve uyarı yazılmalı.");
 
-                var düşük = app.Kaydet("ucret_sozlesmesi", new Kayit
+                var dusuk = app.Kaydet("ucret_sozlesmesi", new Kayit
                 {
                     ["muvekkil_id"] = muvId, ["konu"] = "Düşük ücret", ["sozlesme_tarihi"] = Tr.Bugun(),
                     ["ucret_turu"] = "maktu", ["mahkeme_turu"] = "asliye_hukuk", ["maktu_tutar"] = 20000
                 });
-                var d2 = app.Bul("ucret_sozlesmesi", düşük);
+                var dusukSozlesme = app.Bul("ucret_sozlesmesi", dusuk);
                 // A fixed fee of 20,000 is expected to fall below the court's tariff minimum, and
                 // that minimum is stored on the record together with the warning.
-                app.Dogrula(Yakin(d2.Ondalik("tarife_alt_sinir"), Hkp.AautMaktu(app, "asliye_hukuk"), 0.01M)
-                    && d2.Metin("uyari_notu").Contains("AAÜT", StringComparison.Ordinal), "Tarifenin altındaki ücrette AAÜT uyarısı olmalı.");
+                app.Dogrula(Yakin(dusukSozlesme.Ondalik("tarife_alt_sinir"), Hkp.AautMaktu(app, "asliye_hukuk"), 0.01M)
+                    && dusukSozlesme.Metin("uyari_notu").Contains("AAÜT", StringComparison.Ordinal), "Tarifenin altındaki ücrette AAÜT uyarısı olmalı.");
 
                 // Ücret alacağı: vadesi gelen taksit. Tahsilat taksiti kapatır ve müvekkili doldurur.
                 var taksitId = app.Db.DegerTam("SELECT id FROM ucret_taksit WHERE ucret_sozlesmesi_id = ?", sid);
@@ -350,22 +350,22 @@ namespace HukukPusula
                 app.Dogrula(Yakin(Hkp.YuvarlaSaat(50, 6), 0.9M, 0.001M) && Yakin(Hkp.YuvarlaSaat(61, 6), 1.1M, 0.001M)
                     && Yakin(Hkp.YuvarlaSaat(60, 15), 1.0M, 0.001M), "Yukarı yuvarlama hatalı (50 dk → 0,9; 61 dk → 1,1 saat olmalı).");
 
-                Kayit ZamanEkle(int dk, int fat = 1)
+                Kayit ZamanEkle(int dk, int faturalanabilir = 1)
                 {
                     var id = app.Kaydet("zaman_kaydi", new Kayit
                     {
                         ["dosya_id"] = dosya, ["tarih"] = Tr.Bugun(), ["avukat"] = av.Id,
                         ["is_turu"] = "arastirma", ["sure_dakika"] = dk, ["aciklama"] = "Test çalışması",
-                        ["faturalanabilir"] = fat
+                        ["faturalanabilir"] = faturalanabilir
                     }, null, null, KaydetSecenek.SessizSecenek);
                     return app.Bul("zaman_kaydi", id);
                 }
 
                 // Sözleşme yokken ayarlardaki varsayılan saatlik ücret; müvekkil dosyadan kendiliğinden dolar (30 dk → 0,5 saat).
                 var z1 = ZamanEkle(30);
-                var varsayılan = app.SektorAyarOndalik("varsayilan_saatlik_ucret", 3000M);
-                app.Dogrula(z1.Tam("muvekkil_id") == muvId && Yakin(z1.Ondalik("saatlik_ucret"), varsayılan, 0.01M)
-                    && Yakin(z1.Ondalik("tutar"), 0.5M * varsayılan, 0.01M), "Sözleşme yokken varsayılan saatlik ücret kullanılmalı ve müvekkil dosyadan dolmalı.");
+                var varsayilan = app.SektorAyarOndalik("varsayilan_saatlik_ucret", 3000M);
+                app.Dogrula(z1.Tam("muvekkil_id") == muvId && Yakin(z1.Ondalik("saatlik_ucret"), varsayilan, 0.01M)
+                    && Yakin(z1.Ondalik("tutar"), 0.5M * varsayilan, 0.01M), "Sözleşme yokken varsayılan saatlik ücret kullanılmalı ve müvekkil dosyadan dolmalı.");
 
                 // Saatlik sözleşme: ücret sözleşmeden alınır.
                 app.Kaydet("ucret_sozlesmesi", new Kayit
@@ -381,7 +381,7 @@ namespace HukukPusula
                 app.Dogrula(Yakin(z3.Ondalik("tutar"), 0, 0.01M), "Faturalanabilir olmayan (kapsam içi) kayıtta tutar 0 olmalı.");
 
                 // Toplu faturalama: yalnız faturalanabilir kayıtlar faturalanır; toplam = kayıtların toplamı.
-                var ücretÖnce = Hkp.UcretAlacagi(app, muvId);
+                var ucretOnce = Hkp.UcretAlacagi(app, muvId);
                 var fatura = Hkp.ZamanFaturala(app, muvId, Tr.AyBasi(Saat.Simdi), Tr.Bugun());
                 // z1 was entered before the hourly agreement existed, so it keeps the default
                 // rate. The total is therefore z1's own amount plus 4,500 from z2; z3 is not
@@ -390,7 +390,7 @@ namespace HukukPusula
                     "Yalnızca faturalanabilir 2 kayıt faturalanmalı, bulunan: " + fatura.Adet);
                 app.Dogrula(app.Bul("zaman_kaydi", z3.Id).Tam("faturalandi") == 0, "Kapsam içi kayıt faturalanmamalı.");
                 // Faturalanan çalışma vadesi gelmiş ücret alacağına yansır.
-                app.Dogrula(Yakin(Hkp.UcretAlacagi(app, muvId) - ücretÖnce, fatura.Tutar, 0.01M),
+                app.Dogrula(Yakin(Hkp.UcretAlacagi(app, muvId) - ucretOnce, fatura.Tutar, 0.01M),
                     "Faturalanan çalışma vadesi gelmiş ücret alacağına eklenmeli.");
                 // Faturalanmış zaman kaydı değiştirilemez.
                 app.Dogrula(Engellendi(() => app.Kaydet("zaman_kaydi", new Kayit { ["sure_dakika"] = 120 }, z2.Id, null, KaydetSecenek.SessizSecenek)),

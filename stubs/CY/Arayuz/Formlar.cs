@@ -71,8 +71,8 @@ internal sealed partial class Pencere
         var t = app.Sema.Tablo(varlik);
         var eski = id is long i ? app.Bul(varlik, i) : null;
         var verilen = Ozellikler(degerler).ToDictionary(p => p.Ad, p => p.Deger);
-        var girdiler = t.Alanlar.Values.Select(a => (a, Girdi(a, eski != null ? eski[a.Ad] : verilen.TryGetValue(a.Ad, out var v) ? v : a.Varsayilan))).ToList();
-        var alanlar = Ui.Form([.. girdiler.Select(g => (g.Item2.Eleman, g.a.Tur == "uzun_metin" ? 12 : 6))]);
+        var girdiler = t.Alanlar.Values.Select(a => (a, Girdi: Girdi(a, eski != null ? eski[a.Ad] : verilen.TryGetValue(a.Ad, out var v) ? v : a.Varsayilan))).ToList();
+        var alanlar = Ui.Form([.. girdiler.Select(g => (g.Girdi.Eleman, g.a.Tur == "uzun_metin" ? 12 : 6))]);
         var kalemler = t.KalemTablo == null ? null : id is long j ? app.Kalemler(varlik, j) : [];
         long? sonuc = null;
         if (!Diyalog(this, (eski == null ? "Yeni " : "") + t.Etiket, kalemler == null ? alanlar : Ui.Dikey(12, alanlar, KalemIzgarasi(t, kalemler)), "Kaydet", () =>
@@ -96,10 +96,10 @@ internal sealed partial class Pencere
         void Doldur() => g.ItemsSource = kalemler.Select(k => alanlar.ToDictionary(a => a.Ad, a => app.Goster(kt.Ad, a.Ad, k[a.Ad]))).ToList();
         void KalemAc(Kayit? kalem)
         {
-            var girdiler = alanlar.Select(a => (a.Ad, Girdi(a, kalem != null ? kalem[a.Ad] : a.Varsayilan))).ToList();
-            if (!Diyalog(Window.GetWindow(g), kt.Etiket, Ui.Form([.. girdiler.Select(x => (x.Item2.Eleman, 6))]), "Tamam", () =>
+            var girdiler = alanlar.Select(a => (a.Ad, Girdi: Girdi(a, kalem != null ? kalem[a.Ad] : a.Varsayilan))).ToList();
+            if (!Diyalog(Window.GetWindow(g), kt.Etiket, Ui.Form([.. girdiler.Select(x => (x.Girdi.Eleman, 6))]), "Tamam", () =>
             {
-                var degerler = girdiler.Select(x => (x.Ad, Deger: x.Item2.Oku())).ToList();
+                var degerler = girdiler.Select(x => (x.Ad, Deger: x.Girdi.Oku())).ToList();
                 var k = kalem ?? new Kayit();
                 foreach (var (ad, deger) in degerler) k[ad] = deger;
                 if (kalem == null) kalemler.Add(k);
