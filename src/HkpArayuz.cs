@@ -433,8 +433,8 @@ namespace HukukPusula
             // The tracked total is the collected amount plus the remaining claim. Example: 3000
             // collected and 7000 remaining give 10000, so the ratio is 30%. When the total is
             // zero, the ratio is 0 to avoid dividing by zero.
-            var takip = k.Ondalik("tahsil_edilen") + k.Ondalik("kalan_alacak");
-            var tahsilOrani = takip > 0 ? k.Ondalik("tahsil_edilen") / takip * 100m : 0m;
+            var takipToplami = k.Ondalik("tahsil_edilen") + k.Ondalik("kalan_alacak");
+            var tahsilOrani = takipToplami > 0 ? k.Ondalik("tahsil_edilen") / takipToplami * 100m : 0m;
             var dikey = Ui.Dikey(10);
             // All finalisation candidates are loaded and filtered to this enforcement case. One
             // warning is shown per matching candidate.
