@@ -85,7 +85,7 @@ public static class UcretHesaplayiciSayfasi
         tarifeHesapla.HorizontalAlignment = HorizontalAlignment.Left;
 
         var tarife = Hkp.TarifeUcretiHesapla(app, mahkeme, davaDegeri);
-        var tarifeKarti = Ui.Dikey(14, Ui.Form((mahkemeSec, 4), (davaGirdi, 4), (sozlesmeGirdi, 4)), tarifeHesapla,
+        var tarifeKarti = Ui.Dikey(14, Ui.Form((mahkemeSec, AlanGenisligi.Dort), (davaGirdi, AlanGenisligi.Dort), (sozlesmeGirdi, AlanGenisligi.Dort)), tarifeHesapla,
             Ui.Izgara([
                 Ui.Istatistik("Maktu ücret (" + Hkp.MahkemeTurleri[mahkeme] + ")", Tr.ParaBicim(tarife.Maktu, "₺"), "terazi", "mavi", null),
                 Ui.Istatistik("Nispi ücret", davaDegeri > 0 ? Tr.ParaBicim(tarife.Nispi, "₺") : "—", "yuzde", "mor",
@@ -146,7 +146,7 @@ public static class UcretHesaplayiciSayfasi
         var makbuzHesapla = Ui.Buton("Makbuzu hesapla", "ana", "hesap", () => Gonder(makbuzYaz));
         makbuzHesapla.HorizontalAlignment = HorizontalAlignment.Left;
 
-        var makbuzKarti = Ui.Dikey(14, Ui.Form((tutarGirdi, 3), (yonSec, 3), (kdvGirdi, 3), (stopajSec, 3)), makbuzHesapla);
+        var makbuzKarti = Ui.Dikey(14, Ui.Form((tutarGirdi, AlanGenisligi.Uc), (yonSec, AlanGenisligi.Uc), (kdvGirdi, AlanGenisligi.Uc), (stopajSec, AlanGenisligi.Uc)), makbuzHesapla);
         if (tutar > 0)
         {
             makbuzKarti.Children.Add(Ui.Tablo(

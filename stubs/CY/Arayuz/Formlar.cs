@@ -72,7 +72,7 @@ internal sealed partial class Pencere
         var eski = id is long i ? app.Bul(varlik, i) : null;
         var verilen = Ozellikler(degerler).ToDictionary(p => p.Ad, p => p.Deger);
         var girdiler = t.Alanlar.Values.Select(a => (a, Girdi: Girdi(a, eski != null ? eski[a.Ad] : verilen.TryGetValue(a.Ad, out var v) ? v : a.Varsayilan))).ToList();
-        var alanlar = Ui.Form([.. girdiler.Select(g => (g.Girdi.Eleman, g.a.Tur == "uzun_metin" ? 12 : 6))]);
+        var alanlar = Ui.Form([.. girdiler.Select(g => (g.Girdi.Eleman, g.a.Tur == "uzun_metin" ? AlanGenisligi.Tam : AlanGenisligi.Yari))]);
         var kalemler = t.KalemTablo == null ? null : id is long j ? app.Kalemler(varlik, j) : [];
         long? sonuc = null;
         if (!Diyalog(this, (eski == null ? "Yeni " : "") + t.Etiket, kalemler == null ? alanlar : Ui.Dikey(12, alanlar, KalemIzgarasi(t, kalemler)), "Kaydet", () =>
@@ -97,7 +97,7 @@ internal sealed partial class Pencere
         void KalemAc(Kayit? kalem)
         {
             var girdiler = alanlar.Select(a => (a.Ad, Girdi: Girdi(a, kalem != null ? kalem[a.Ad] : a.Varsayilan))).ToList();
-            if (!Diyalog(Window.GetWindow(g), kt.Etiket, Ui.Form([.. girdiler.Select(x => (x.Girdi.Eleman, 6))]), "Tamam", () =>
+            if (!Diyalog(Window.GetWindow(g), kt.Etiket, Ui.Form([.. girdiler.Select(x => (x.Girdi.Eleman, AlanGenisligi.Yari))]), "Tamam", () =>
             {
                 var degerler = girdiler.Select(x => (x.Ad, Deger: x.Girdi.Oku())).ToList();
                 var k = kalem ?? new Kayit();

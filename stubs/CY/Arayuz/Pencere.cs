@@ -149,7 +149,7 @@ internal sealed partial class Pencere : Window, IPencere
     {
         var ayarlar = app.Db.Satirlar("SELECT anahtar, deger FROM ayar ORDER BY anahtar").Select(s => (Anahtar: s.Metin("anahtar"), Girdi: Ui.Metin(s.Metin("anahtar"), s.Metin("deger")))).ToList();
         var (yeni, deger) = (Ui.Metin("Yeni ayar (anahtar)"), Ui.Metin("Değeri"));
-        var icerik = new SayfaIcerigi(Ui.Form([.. ayarlar.Select(a => ((UIElement)a.Girdi, 6)), (yeni, 6), (deger, 6)]), "Ayarlar");
+        var icerik = new SayfaIcerigi(Ui.Form([.. ayarlar.Select(a => ((UIElement)a.Girdi, AlanGenisligi.Yari)), (yeni, AlanGenisligi.Yari), (deger, AlanGenisligi.Yari)]), "Ayarlar");
         icerik.Aksiyonlar.Add(Ui.Buton("Kaydet", "ana", null, () =>
         {
             foreach (var (anahtar, girdi) in ayarlar) app.AyarYaz(anahtar, girdi.Deger);

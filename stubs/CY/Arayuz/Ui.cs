@@ -123,17 +123,15 @@ public static class Ui
         return g;
     }
 
-    public static UIElement Form(params (UIElement Alan, AlanGenisligi Genislik)[] alanlar)
-        => Form(alanlar.Select(a => (a.Alan, (int)a.Genislik)).ToArray());
-
     // Fields flow left to right over 12 columns and wrap when a row is full.
-    public static UIElement Form(params (UIElement Alan, int Sutun)[] alanlar)
+    public static UIElement Form(params (UIElement Alan, AlanGenisligi Genislik)[] alanlar)
     {
         var g = new Grid();
         for (var i = 0; i < 12; i++) g.ColumnDefinitions.Add(new ColumnDefinition());
         int satir = -1, sutun = 12;
-        foreach (var (alan, genislik) in alanlar)
+        foreach (var (alan, alanGenisligi) in alanlar)
         {
+            var genislik = (int)alanGenisligi;
             if (sutun + genislik > 12) { g.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto }); satir++; sutun = 0; }
             Yerlestir(g, alan, satir, sutun);
             Grid.SetColumnSpan(alan, genislik);
